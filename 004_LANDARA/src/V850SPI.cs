@@ -1,0 +1,214 @@
+namespace LANDARA
+{
+
+    using System;
+    using System.Runtime.InteropServices;
+    using System.Threading;
+
+    public class V850SPI : AVRmicroSPI
+    {
+
+        private struct FTC_CHIP_SELECT_PINS
+        {
+            public bool bADBUS3ChipSelectPinState;
+            public bool bADBUS4GPIOL0PinState;
+            public bool bADBUS5GPIOL1PinState;
+            public bool bADBUS6GPIOL2PinState;
+            public bool bADBUS7GPIOL3PinState;
+        }
+
+        private FTC_CHIP_SELECT_PINS ChipSelectsDisableStates = new FTC_CHIP_SELECT_PINS();
+        private uint numBytesReturned = 0;
+        private uint ftStatus = 0;
+        private byte[] StatusField = new byte[6];
+
+        [DllImport("ftcspi.dll", CallingConvention = CallingConvention.Cdecl)]
+        private static extern uint SPI_SetGPIOs(IntPtr ftHandle, ref FTC_CHIP_SELECT_PINS pChipSelectsDisableStates, ref FTC_HIGHER_OUTPUT_PINS pInputOutputPinsData);
+
+        ~V850SPI()
+        {
+        }
+
+        public V850SPI(PORTS port, uint Divisor, bool Powered)
+            : base(port, Divisor, Powered)
+        {
+        }
+
+        protected override void init_Device()
+        {
+        }
+
+        protected override bool TestLink()
+        {
+            uint divisor = clockDivisor;
+            return true;
+        }
+
+        protected override uint ProgBegin()
+        {
+            // ADBUS3 is driven high first, then released while GPIOL0 goes high. The 1 ms pause
+            // lets the lines settle before the first transfer.
+            ChipSelectsDisableStates.bADBUS3ChipSelectPinState = true;
+            ftStatus = SPI_SetGPIOs(ftHandle, ref ChipSelectsDisableStates, ref HighInputOutputPinsData);
+
+            ChipSelectsDisableStates.bADBUS3ChipSelectPinState = false;
+            ChipSelectsDisableStates.bADBUS4GPIOL0PinState = true;
+            ftStatus = SPI_SetGPIOs(ftHandle, ref ChipSelectsDisableStates, ref HighInputOutputPinsData);
+            Thread.Sleep(1);
+
+            StartCondition.bClockPinState = true;
+            StartCondition.bChipSelectPinState = false;
+            StartCondition.bDataOutPinState = false;
+            // The first start sequence goes out on chip-select 0 and the second on chip-select 1,
+            // each after a 1 ms pause. A failed transfer stops the sequence and returns its
+            // status.
+            StartCondition.ChipSelectPin = 0;
+            WriteControlBuffer[0] = 0x00;
+            WriteControlBuffer[1] = 0x00;
+            WriteControlBuffer[2] = 0x00;
+            WriteControlBuffer[3] = 0x00;
+            ftStatus = SPI_Read(ftHandle, ref StartCondition, true, true, 0x00, WriteControlBuffer, 1, true, true, 2, ReadDataBuffer, ref numBytesReturned, ref HighInputOutputPinsData);
+            if (ftStatus != FT_OK)
+            {
+                // The error is reported here, and the same status code is also returned to the
+                // caller.
+                CheckError(this, ftStatus);
+                return ftStatus;
+            }
+            Thread.Sleep(1);
+
+            StartCondition.ChipSelectPin = 1;
+            ftStatus = SPI_Read(ftHandle, ref StartCondition, true, true, 0x00, WriteControlBuffer, 1, true, true, 2, ReadDataBuffer, ref numBytesReturned, ref HighInputOutputPinsData);
+            if (ftStatus != FT_OK)
+            {
+                CheckError(this, ftStatus);
+                return ftStatus;
+            }
+
+            return ftStatus;
+        }
+
+        public override uint Erase()
+        {
+            return 0;
+        }
+        public override uint Reset(int Timeout)
+        {
+            return 0;
+        }
+
+        protected override uint ReadEEPROMDevice(ref byte[] fEEPROM)
+        {
+            return 0;
+        }
+
+        protected override uint ReadSignature(IntPtr ftHandle)
+        {
+            if (ftHandle == IntPtr.Zero) return ftStatus;
+            if ((ftStatus = V850_ReadSignature_SPI(ftHandle)) != FT_OK) return ftStatus;
+            return ftStatus;
+        }
+
+        protected override uint ReadFLASHDevice(ref byte[] fFLASH, uint size_page)
+        {
+            return 0;
+        }
+
+        protected override uint WriteEEPROMDevice(uint size_page, byte[] fEEPROM)
+        {
+            return 0;
+        }
+
+        protected override uint WriteFLASHDevice(uint size_page, byte[] fFLASH)
+        {
+            return 0;
+        }
+
+        protected override uint ProgEnd()
+        {
+            WriteControlBuffer[0] = 0xF0;
+            WriteControlBuffer[1] = (byte)0x00;
+            WriteControlBuffer[2] = (byte)0x00;
+
+            StartCondition.bChipSelectPinState = true;
+            StartCondition.ChipSelectPin = 1;
+
+            // Sends the three command bytes (0x03 * 8 = 24 bits) with chip-select 1 held high,
+            // then reads 8 bits back.
+            ftStatus = SPI_Read(ftHandle, ref StartCondition, true, false, (0x03 * 8), WriteControlBuffer, 3, true, false, 8, ReadDataBuffer, ref numBytesReturned, ref HighInputOutputPinsData);
+
+            // 0x66 is returned when bit 0 of the reply is set or the transfer failed.
+            if (((ReadDataBuffer[0] & 0x01) == 0x01) || ftStatus != FT_OK) return (0x66);
+            return 0;
+        }
+
+        private uint V850_ReadSignature_SPI(IntPtr ftHandle)
+        {
+            if (ftHandle == IntPtr.Zero) return ftStatus;
+            // A failed link test returns 0, the same value as success.
+            if (TestLink() == false) return 0;
+            // ProgBegin's nonzero result is also stored in ftStatus, so that value is what gets
+            // returned here.
+            if (ProgBegin() != 0) return ftStatus;
+            return 0;
+        }
+
+        protected virtual byte CheckSum(int num, byte[] data, int index)
+        {
+            // Subtracting every byte from zero means the covered bytes plus the checksum sum to 0
+            // mod 256. The byte arithmetic wraps instead of overflowing.
+            byte checksum = 0x00;
+            for (int i = 0; i < num; i++)
+            {
+                checksum -= data[i + index];
+            }
+
+            return checksum;
+        }
+
+        /// <summary>
+        /// Returns the payload length, or 0 when the first byte is not STX or the checksum does not
+        /// match. An empty payload also returns 0.
+        /// </summary>
+        private uint V850CheckStatus(byte[] data, byte[] status)
+        {
+            int length;
+            int i;
+
+            if (data[0] != 0x02)	// STX
+                return 0;
+            length = data[1];
+            // The checksum covers the length byte and the payload (length + 1 bytes from index 1)
+            // and sits right after the payload. A frame of length n must therefore hold at least n
+            // + 3 bytes, and status must hold n bytes.
+            if (data[(length + 2)] != CheckSum(length + 1, data, 1))
+                return 0;
+            for (i = 0; i < length; i++)
+                status[i] = data[(2 + i)];
+            return ((uint)length);
+        }
+
+        protected virtual uint StatusCommand()
+        {
+            WriteControlBuffer[0] = 0x01;		// SOH
+            WriteControlBuffer[1] = 0x01;		// Length
+            WriteControlBuffer[2] = 0x70;		// Status
+            // Covers the length and command bytes: 0x01 + 0x70 = 0x71, so the checksum is 0x8F.
+            WriteControlBuffer[3] = (byte)CheckSum(2, WriteControlBuffer, 1);
+            WriteControlBuffer[4] = 0x03;		// ETX
+
+            return 0;
+        }
+
+        protected virtual uint ResetCommand()
+        {
+            WriteControlBuffer[0] = 0x01;		// SOH
+            WriteControlBuffer[1] = 0x01;		// Length
+            WriteControlBuffer[2] = 0x00;		// Reset
+            // 0x01 + 0x00 = 0x01, so the checksum is 0xFF.
+            WriteControlBuffer[3] = (byte)CheckSum(2, WriteControlBuffer, 1);
+            WriteControlBuffer[4] = 0x03;		// ETX
+            return 0;
+        }
+    }
+}
