@@ -1,8 +1,5 @@
 using System;
 using System.Runtime.InteropServices;
-using AVRjtagBasic;
-using AVRjtagGeneral;
-using ClassLibraryPorts;
 
 namespace LANDARA
 {

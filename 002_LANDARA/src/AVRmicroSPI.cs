@@ -1,8 +1,5 @@
 using System;
 
-using ClassLibraryPorts;
-using ClassLibraryAvrISP;
-
 namespace LANDARA
 {
     /// <summary>Programs AVR microcontrollers over the FTDI SPI interface.</summary>

@@ -20,6 +20,7 @@ namespace LANDARA
         private FTC_CHIP_SELECT_PINS ChipSelectsDisableStates = new FTC_CHIP_SELECT_PINS();
         private uint numBytesReturned = 0;
         private uint ftStatus = 0;
+        private const uint FT_OK = CONSTS.FTC_SUCCESS;
         private byte[] StatusField = new byte[6];
 
         [DllImport("ftcspi.dll", CallingConvention = CallingConvention.Cdecl)]
@@ -67,7 +68,7 @@ namespace LANDARA
             WriteControlBuffer[1] = 0x00;
             WriteControlBuffer[2] = 0x00;
             WriteControlBuffer[3] = 0x00;
-            ftStatus = SPI_Read(ftHandle, ref StartCondition, true, true, 0x00, WriteControlBuffer, 1, true, true, 2, ReadDataBuffer, ref numBytesReturned, ref HighInputOutputPinsData);
+            ftStatus = SPI_Read(ftHandle, ref StartCondition, true, true, 0x00, WriteControlBuffer, 1, true, true, 2, ReadDataBuffer, out numBytesReturned, ref HighInputOutputPinsData);
             if (ftStatus != FT_OK)
             {
                 // The error is reported here, and the same status code is also returned to the
@@ -78,7 +79,7 @@ namespace LANDARA
             Thread.Sleep(1);
 
             StartCondition.ChipSelectPin = 1;
-            ftStatus = SPI_Read(ftHandle, ref StartCondition, true, true, 0x00, WriteControlBuffer, 1, true, true, 2, ReadDataBuffer, ref numBytesReturned, ref HighInputOutputPinsData);
+            ftStatus = SPI_Read(ftHandle, ref StartCondition, true, true, 0x00, WriteControlBuffer, 1, true, true, 2, ReadDataBuffer, out numBytesReturned, ref HighInputOutputPinsData);
             if (ftStatus != FT_OK)
             {
                 CheckError(this, ftStatus);
@@ -135,7 +136,7 @@ namespace LANDARA
 
             // Sends the three command bytes (0x03 * 8 = 24 bits) with chip-select 1 held high,
             // then reads 8 bits back.
-            ftStatus = SPI_Read(ftHandle, ref StartCondition, true, false, (0x03 * 8), WriteControlBuffer, 3, true, false, 8, ReadDataBuffer, ref numBytesReturned, ref HighInputOutputPinsData);
+            ftStatus = SPI_Read(ftHandle, ref StartCondition, true, false, (0x03 * 8), WriteControlBuffer, 3, true, false, 8, ReadDataBuffer, out numBytesReturned, ref HighInputOutputPinsData);
 
             // 0x66 is returned when bit 0 of the reply is set or the transfer failed.
             if (((ReadDataBuffer[0] & 0x01) == 0x01) || ftStatus != FT_OK) return (0x66);
