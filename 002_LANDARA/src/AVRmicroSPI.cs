@@ -776,7 +776,7 @@ namespace LANDARA
                 }
                 else
                 {
-                    byte page = (byte)((i + 1 - size_page) / size_page);
+                    uint page = (i + 1 - size_page) / size_page;
                     this.WriteControlBuffer[0] = 0x4C;
 
                     // The page number is split across the two address bytes according to the image
