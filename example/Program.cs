@@ -1,11 +1,11 @@
 // Programs an Intel HEX file into the flash of the chip on an FTDI adapter, as a caller of LANDARA
-// would: example [spi|jtag] firmware.hex
+// would: example [spi|jtag|v850] firmware.hex
 using System;
 using LANDARA;
 
 if (args.Length == 0)
 {
-    Console.WriteLine("usage: example [spi|jtag] firmware.hex");
+    Console.WriteLine("usage: example [spi|jtag|v850] firmware.hex");
     return 2;
 }
 string programmer = args.Length > 1 ? args[0] : "spi";
@@ -16,6 +16,7 @@ try
     switch (programmer)
     {
         case "jtag": device = new AVRmicroJTAG(port, 0, false); break;
+        case "v850": device = new V850SPI(port, 0, false); break;
         default: device = new AVRmicroSPI(port, 0, false); break;
     }
 }
@@ -48,9 +49,14 @@ device.Erase();
 device.FLASH = image;
 device.WriteFLASH();
 bool same = errors == 0;
-device.RefreshFLASH();
-for (int i = 0; i < image.Length; i++)
-    same &= device.FLASH[i] == image[i];
-Console.WriteLine(same ? "written and verified " + image.Length + " bytes" : "verify failed");
+if (device is V850SPI)
+    Console.WriteLine(same ? "written " + image.Length + " bytes, every status NEC_ACK (the protocol reads nothing back)" : "write failed");
+else
+{
+    device.RefreshFLASH();
+    for (int i = 0; i < image.Length; i++)
+        same &= device.FLASH[i] == image[i];
+    Console.WriteLine(same ? "written and verified " + image.Length + " bytes" : "verify failed");
+}
 device.Free();
 return same ? 0 : 1;

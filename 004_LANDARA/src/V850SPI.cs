@@ -39,10 +39,17 @@ namespace LANDARA
         {
         }
 
+        /// <summary>
+        /// True only when the chip answers the Reset command with NEC_ACK in its Status frame.
+        /// </summary>
         protected override bool TestLink()
         {
             uint divisor = clockDivisor;
-            return true;
+            ResetCommand();
+            if (V850Command(5) == CONSTS.NEC_ACK)
+                return true;
+            CheckError(this, CONSTS.ERROR_TEST_LINK);
+            return false;
         }
 
         protected override uint ProgBegin()
@@ -91,11 +98,18 @@ namespace LANDARA
 
         public override uint Erase()
         {
-            return 0;
+            ftStatus = V850Command(CommandFrame(0x20, 0));	// Chip Erase
+            // The chip answers NEC_BUSY until the erase is done.
+            while (ftStatus == CONSTS.NEC_BUSY)
+                ftStatus = V850Status();
+            return V850Result(ftStatus);
         }
         public override uint Reset(int Timeout)
         {
-            return 0;
+            ResetCommand();
+            ftStatus = V850Command(5);
+            Thread.Sleep(Timeout);
+            return V850Result(ftStatus);
         }
 
         protected override uint ReadEEPROMDevice(ref byte[] fEEPROM)
@@ -122,6 +136,36 @@ namespace LANDARA
 
         protected override uint WriteFLASHDevice(uint size_page, byte[] fFLASH)
         {
+            // Programming command: start address 0, end address the last byte of the image.
+            uint end = (uint)fFLASH.Length - 1;
+            WriteControlBuffer[3] = 0x00;
+            WriteControlBuffer[4] = 0x00;
+            WriteControlBuffer[5] = 0x00;
+            WriteControlBuffer[6] = (byte)(end >> 16);
+            WriteControlBuffer[7] = (byte)(end >> 8);
+            WriteControlBuffer[8] = (byte)end;
+            if ((ftStatus = V850Command(CommandFrame(0x40, 6))) != CONSTS.NEC_ACK)
+                return V850Result(ftStatus);
+            // Data frames of at most 256 bytes (LEN 0 stands for 256): STX and LEN go out as control
+            // bytes, the data, SUM and ETB (ETX on the last frame) as data; each gets a Status frame.
+            for (uint adress = 0; adress < fFLASH.Length; adress += 256)
+            {
+                uint num = Math.Min(256, (uint)fFLASH.Length - adress);
+                WriteControlBuffer[0] = 0x02;		// STX
+                WriteControlBuffer[1] = (byte)num;	// Length
+                Array.Copy(fFLASH, adress, WriteDataBuffer, 0, num);
+                WriteDataBuffer[num] = (byte)(CheckSum((int)num, WriteDataBuffer, 0) - WriteControlBuffer[1]);
+                WriteDataBuffer[num + 1] = (byte)(adress + num < fFLASH.Length ? 0x17 : 0x03);	// ETB, ETX
+                ftStatus = SPI_Write(ftHandle, ref StartCondition, true, false, 16, WriteControlBuffer, 2, true, (num + 2) * 8, WriteDataBuffer, num + 2, ref WaitDataWriting, ref HighInputOutputPinsData);
+                if (ftStatus != FT_OK)
+                {
+                    CheckError(this, ftStatus);
+                    return ftStatus;
+                }
+                if ((ftStatus = V850Status()) != CONSTS.NEC_ACK)
+                    return V850Result(ftStatus);
+                RunStepFLASH(this, adress);
+            }
             return 0;
         }
 
@@ -151,6 +195,11 @@ namespace LANDARA
             // ProgBegin's nonzero result is also stored in ftStatus, so that value is what gets
             // returned here.
             if (ProgBegin() != 0) return ftStatus;
+            // Silicon Signature: its data frame follows the Status frame.
+            if ((ftStatus = V850Command(CommandFrame(0xC0, 0))) != CONSTS.NEC_ACK) return V850Result(ftStatus);
+            byte[] signature = new byte[256];
+            if (V850Receive(signature) >= 7)
+                tSignature = new UNIVERSIAL_SIGNATURE(signature[0], signature[1], signature[2], signature[3], signature[4], signature[5], signature[6]);
             return 0;
         }
 
@@ -210,6 +259,70 @@ namespace LANDARA
             WriteControlBuffer[3] = (byte)CheckSum(2, WriteControlBuffer, 1);
             WriteControlBuffer[4] = 0x03;		// ETX
             return 0;
+        }
+
+        /// <summary>
+        /// Builds the frame of a command whose num data bytes stand in WriteControlBuffer from index
+        /// 3, as StatusCommand and ResetCommand do; returns the frame's length.
+        /// </summary>
+        protected virtual uint CommandFrame(byte command, int num)
+        {
+            WriteControlBuffer[0] = 0x01;		// SOH
+            WriteControlBuffer[1] = (byte)(num + 1);		// Length
+            WriteControlBuffer[2] = command;
+            WriteControlBuffer[num + 3] = CheckSum(num + 2, WriteControlBuffer, 1);
+            WriteControlBuffer[num + 4] = 0x03;		// ETX
+            return (uint)num + 5;
+        }
+
+        private uint V850Send(uint num)
+        {
+            return SPI_Write(ftHandle, ref StartCondition, true, false, num * 8, WriteControlBuffer, num, false, 8, WriteDataBuffer, 1, ref WaitDataWriting, ref HighInputOutputPinsData);
+        }
+
+        /// <summary>
+        /// Sends the command frame of num bytes in WriteControlBuffer and returns the chip's answer.
+        /// </summary>
+        private uint V850Command(uint num)
+        {
+            if ((ftStatus = V850Send(num)) != FT_OK) return ftStatus;
+            return V850Status();
+        }
+
+        /// <summary>
+        /// Sends the Status command and returns the first status byte of the Status frame that
+        /// comes back, or ERROR_TEST_LINK when none comes.
+        /// </summary>
+        private uint V850Status()
+        {
+            StatusCommand();
+            if ((ftStatus = V850Send(5)) != FT_OK) return ftStatus;
+            if (V850Receive(StatusField) == 0) return CONSTS.ERROR_TEST_LINK;
+            return StatusField[0];
+        }
+
+        /// <summary>
+        /// Reads one frame from the chip, STX and LEN first, then the data, SUM and ETX; returns the
+        /// length of its data, given to field, or 0 as V850CheckStatus does.
+        /// </summary>
+        private uint V850Receive(byte[] field)
+        {
+            ftStatus = SPI_Read(ftHandle, ref StartCondition, true, false, 0, WriteControlBuffer, 1, true, false, 16, ReadDataBuffer, out numBytesReturned, ref HighInputOutputPinsData);
+            if (ftStatus != FT_OK) return 0;
+            ftStatus = SPI_Read(ftHandle, ref StartCondition, true, false, 0, WriteControlBuffer, 1, true, false, (uint)(ReadDataBuffer[1] + 2) * 8, ReadCMDBuffer, out numBytesReturned, ref HighInputOutputPinsData);
+            if (ftStatus != FT_OK) return 0;
+            Array.Copy(ReadCMDBuffer, 0, ReadDataBuffer, 2, ReadDataBuffer[1] + 2);
+            return V850CheckStatus(ReadDataBuffer, field);
+        }
+
+        /// <summary>
+        /// 0 for NEC_ACK; any other status goes to OnError and is returned.
+        /// </summary>
+        private uint V850Result(uint status)
+        {
+            if (status == CONSTS.NEC_ACK) return 0;
+            CheckError(this, status);
+            return status;
         }
     }
 }

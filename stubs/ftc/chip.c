@@ -1,7 +1,8 @@
 /* The chip wired to the adapter: a plain stand-in for the device (see chip.h). It holds flash,
  * EEPROM, fuse, lock and calibration bytes (erased = 0xFF) for the life of the process and answers
  * what LANDARA sends: an AVR the serial programming instructions over SPI and the programming
- * instructions through its JTAG TAP. Work is done at once, so a busy poll finds the chip ready. */
+ * instructions through its JTAG TAP, a V850 the NEC command and data frames over SPI. Work is done
+ * at once, so a busy poll finds the chip ready. */
 #include <stdio.h>
 #include <stdlib.h>
 #include <string.h>
@@ -10,6 +11,16 @@
 #define FLASH_SIZE 0x40000
 #define EEPROM_SIZE 0x1000
 #define PAGE_MAX 1024
+
+#define SOH 0x01
+#define STX 0x02
+#define ETX 0x03
+#define NEC_COMMAND_NUMBER_ERROR 4
+#define NEC_PARAMETER_ERROR 5
+#define NEC_ACK 6
+#define NEC_CHECKSUM_ERROR 7
+#define NEC_NACK 21
+#define NEC_BUSY 255
 
 enum { EXTENDED, HIGH, LOW, LOCK };
 
@@ -21,7 +32,7 @@ typedef struct {
 } page;
 
 static struct {
-    int len; /* signature bytes: 3 for an AVR, 0 for none */
+    int len; /* signature bytes: 3 for an AVR, 7 for a V850, 0 for none */
     unsigned char sig[7];
     unsigned char flash[FLASH_SIZE];
     unsigned char eeprom[EEPROM_SIZE];
@@ -32,6 +43,12 @@ static struct {
     /* JTAG: instruction, programming mode (the data of the last 0x23 command), address, data and
      * the value that the last programming command latched for the next scan to shift out. */
     unsigned ir, mode, address, data, latch;
+    /* V850: the frame coming in, the frames going out, and the state of the commands. */
+    unsigned char rx[260], tx[64];
+    unsigned rx_len, tx_len, tx_pos;
+    unsigned char status;
+    int busy, signature_due, programming;
+    unsigned from, to;
 } chip;
 
 void chip_plug(void)
@@ -42,7 +59,7 @@ void chip_plug(void)
     int len = 0;
     while (s && len < 7 && sscanf(s + 2 * len, "%2x", &v) == 1)
         sig[len++] = (unsigned char)v;
-    if (len != 3)
+    if (len != 3 && len != 7)
         len = 0;
     if (len == chip.len && memcmp(sig, chip.sig, len) == 0)
         return;
@@ -113,9 +130,100 @@ static unsigned char instruction(const unsigned char *b)
     return b[2];
 }
 
+/* Queues a data frame for the host to read: STX, LEN, data, SUM, ETX. */
+static void reply(const unsigned char *data, unsigned n)
+{
+    unsigned char sum = (unsigned char)n;
+    unsigned i;
+    chip.tx[chip.tx_len++] = STX;
+    chip.tx[chip.tx_len++] = (unsigned char)n;
+    for (i = 0; i < n; i++) {
+        chip.tx[chip.tx_len++] = data[i];
+        sum += data[i];
+    }
+    chip.tx[chip.tx_len++] = (unsigned char)(0 - sum);
+    chip.tx[chip.tx_len++] = ETX;
+}
+
+/* A whole frame has come in: a command frame (SOH) or a data frame (STX) of the Programming command. */
+static void frame(void)
+{
+    unsigned n = chip.rx[1] ? chip.rx[1] : 256, i;
+    unsigned char sum = 0, com = chip.rx[2], status[2];
+    for (i = 1; i < n + 3; i++)
+        sum += chip.rx[i];
+    if (sum != 0) {
+        chip.status = NEC_CHECKSUM_ERROR;
+        return;
+    }
+    if (chip.rx[0] == STX) {
+        if (!chip.programming || chip.from + n > chip.to + 1) {
+            chip.status = chip.programming ? NEC_PARAMETER_ERROR : NEC_NACK;
+            return;
+        }
+        memcpy(chip.flash + chip.from, chip.rx + 2, n);
+        chip.from += n;
+        chip.programming = chip.rx[n + 3] != ETX;
+        chip.status = NEC_ACK;
+        return;
+    }
+    if (com == 0x70) { /* Status: the status frame, then the data that a command left to send */
+        status[0] = status[1] = chip.busy ? NEC_BUSY : chip.status;
+        if (chip.busy)
+            chip.busy--;
+        chip.tx_len = chip.tx_pos = 0;
+        reply(status, 2);
+        if (chip.signature_due)
+            reply(chip.sig, 7);
+        chip.signature_due = 0;
+        return;
+    }
+    chip.status = NEC_ACK;
+    switch (com) {
+    case 0x00: /* Reset */
+        chip.programming = 0;
+        break;
+    case 0x20: /* Chip Erase: busy for one Status */
+        memset(chip.flash, 0xFF, FLASH_SIZE);
+        chip.busy = 1;
+        break;
+    case 0xC0: /* Silicon Signature */
+        chip.signature_due = 1;
+        break;
+    case 0x40: /* Programming: start and end address, three bytes each */
+        chip.from = chip.rx[3] << 16 | chip.rx[4] << 8 | chip.rx[5];
+        chip.to = chip.rx[6] << 16 | chip.rx[7] << 8 | chip.rx[8];
+        chip.programming = n == 7 && chip.from <= chip.to && chip.to < FLASH_SIZE;
+        if (!chip.programming)
+            chip.status = NEC_PARAMETER_ERROR;
+        break;
+    default:
+        chip.status = NEC_COMMAND_NUMBER_ERROR;
+    }
+}
+
+/* One byte each way over CSI: the next byte of the frames queued for the host, 0 when none. */
+static unsigned char csi(unsigned char in)
+{
+    unsigned char out = chip.tx_pos < chip.tx_len ? chip.tx[chip.tx_pos++] : 0x00;
+    if (chip.rx_len > 0 || in == SOH || in == STX) {
+        chip.rx[chip.rx_len++] = in;
+        if (chip.rx_len >= 2 && chip.rx_len == (chip.rx[1] ? chip.rx[1] : 256u) + 4) {
+            frame();
+            chip.rx_len = 0;
+        }
+    }
+    return out;
+}
+
 void chip_spi(const unsigned char *mosi, unsigned char *miso, unsigned n)
 {
     unsigned i, k;
+    if (chip.len == 7) {
+        for (i = 0; i < n; i++)
+            miso[i] = csi(mosi[i]);
+        return;
+    }
     memset(miso, 0xFF, n);
     if (chip.len != 3)
         return;

@@ -1,6 +1,6 @@
 /* The chip wired to the adapter: a plain stand-in for the device, shared by the ftcspi and ftcjtag
- * stand-ins. The setting TARGET_SIGNATURE gives its signature in hex: three bytes for an AVR; unset,
- * no chip answers and every read gives 0xFF. */
+ * stand-ins. The setting TARGET_SIGNATURE gives its signature in hex: three bytes for an AVR, seven
+ * for a NEC V850; unset, no chip answers and every read gives 0xFF. */
 #ifndef CHIP_H
 #define CHIP_H
 
