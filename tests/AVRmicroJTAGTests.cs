@@ -45,67 +45,26 @@ namespace LANDARA.Tests
         [InlineData("1E9702")]
         public void WritesFlashAndReadsItBack(string signature)
         {
-            var avr = Connect(signature);
-            var image = AVRmicroSPITests.Image(avr.mySignature.SizeFlashMemory);
-            var steps = new List<uint>();
-            avr.OnLoadStepFLASH += (s, e) => steps.Add(e.Index);
-            avr.Erase();
-            avr.FLASH = image;
-            avr.WriteFLASH();
-            avr.RefreshFLASH();
-            Assert.Equal(image, avr.FLASH);
-            Assert.Equal(2 * image.Length / avr.mySignature.FLASHPageSize, steps.Count);
-            avr.Free();
+            AvrJobs.WriteFlashAndReadBack(Connect(signature));
         }
 
         [Fact]
         public void WritesEepromAndReadsItBack()
         {
-            var avr = Connect("1E9404");
-            var bytes = AVRmicroSPITests.Image(512);
-            Array.Reverse(bytes);
-            var errors = new List<uint>();
-            avr.OnError += (s, e) => errors.Add(e.CodeError);
-            avr.EEPROM = bytes;
-            avr.WriteEEPROM();
-            avr.RefreshEEPROM();
-            Assert.Equal(bytes, avr.EEPROM);
-            Assert.Empty(errors);
-            avr.Free();
+            AvrJobs.WriteEepromAndReadBack(Connect("1E9404"));
         }
 
         [Fact]
         public void EraseClearsTheFlashAndResetAnswers()
         {
-            var avr = Connect("1E9404");
-            avr.FLASH = AVRmicroSPITests.Image(16384);
-            avr.WriteFLASH();
-            Assert.Equal(0u, avr.Erase());
-            avr.RefreshFLASH();
-            Assert.All(avr.FLASH, b => Assert.Equal(0xFF, b));
-            Assert.Equal(0u, avr.Reset(5));
-            avr.Free();
+            AvrJobs.EraseAndReset(Connect("1E9404"));
         }
 
         [Fact]
         public void FuseAndLockBytesReadAndSet()
         {
-            var avr = Connect("1E9404");
-            var low = new[] { false, true, false, true, true, true, true, false };
-            var high = new[] { true, true, true, false, true, false, false, true };
-            var extended = new[] { true, false, true, false, true, true, true, true };
-            avr.Low_Fuse.status = low;
-            avr.High_Fuse.status = high;
-            avr.Extended_Fuse.status = extended;
-            avr.Lock_Bits.status = new[] { false, true, false, true, false, true, false, false };
-            foreach (var fuse in new AVR_FUSE[] { avr.Low_Fuse, avr.High_Fuse, avr.Extended_Fuse, avr.Lock_Bits })
-                Assert.Equal(0u, fuse.ReadStatus("ATmega162"));
-            Assert.Equal(low, avr.Low_Fuse.status);
-            Assert.Equal(high, avr.High_Fuse.status);
-            Assert.Equal(extended, avr.Extended_Fuse.status);
-            Assert.Equal(new[] { false, true, false, true, false, true, true, true }, avr.Lock_Bits.status);
-            Assert.Equal(("CKOUT", "JTAGEN", "M161C", "BLB11"), (avr.Low_Fuse.name[6], avr.High_Fuse.name[6], avr.Extended_Fuse.name[4], avr.Lock_Bits.name[4]));
-            avr.Free();
+            var fuses = AvrJobs.SetAndReadFuses(Connect("1E9404"));
+            Assert.Equal(("CKOUT", "JTAGEN", "M161C", "BLB11"), (fuses[0].name[6], fuses[1].name[6], fuses[2].name[4], fuses[3].name[4]));
         }
 
         [Fact]

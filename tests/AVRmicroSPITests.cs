@@ -12,14 +12,6 @@ namespace LANDARA.Tests
             return new AVRmicroSPI(new FTDI_PORT(), divisor, false);
         }
 
-        /// <summary>Bytes that differ from page to page of the flash.</summary>
-        public static byte[] Image(uint size)
-        {
-            var image = new byte[size];
-            for (int i = 0; i < image.Length; i++) image[i] = (byte)(i ^ (i >> 8) ^ (i >> 16));
-            return image;
-        }
-
         [Fact]
         public void ConnectsAndIdentifiesTheChip()
         {
@@ -56,21 +48,7 @@ namespace LANDARA.Tests
         [InlineData("1E9702")]
         public void WritesFlashAndReadsItBack(string signature)
         {
-            var avr = Connect(signature);
-            var image = Image(avr.mySignature.SizeFlashMemory);
-            var steps = new List<uint>();
-            avr.OnLoadStepFLASH += (s, e) => steps.Add(e.Index);
-            avr.Erase();
-            avr.FLASH = image;
-            avr.WriteFLASH();
-            avr.RefreshFLASH();
-            Assert.Equal(image, avr.FLASH);
-            Assert.Equal(2 * image.Length / avr.mySignature.FLASHPageSize, steps.Count);
-            Assert.Equal(image.Length - avr.mySignature.FLASHPageSize, steps[^1]);
-
-            var thrown = Assert.Throws<Exception>(() => avr.FLASH = new byte[100]);
-            Assert.Equal("Массив не соответствует сигнатуре", thrown.Message);
-            avr.Free();
+            AvrJobs.WriteFlashAndReadBack(Connect(signature));
         }
 
         [Theory]
@@ -78,58 +56,20 @@ namespace LANDARA.Tests
         [InlineData("1E9404")] // page access
         public void WritesEepromAndReadsItBack(string signature)
         {
-            var avr = Connect(signature);
-            var bytes = Image(avr.mySignature.SizeEEPRomMemory);
-            Array.Reverse(bytes);
-            var errors = new List<uint>();
-            avr.OnError += (s, e) => errors.Add(e.CodeError);
-            var steps = 0;
-            avr.OnLoadStepEEPROM += (s, e) => steps++;
-            avr.EEPROM = bytes;
-            avr.WriteEEPROM();
-            avr.RefreshEEPROM();
-            Assert.Equal(bytes, avr.EEPROM);
-            Assert.Empty(errors);
-            Assert.True(steps > 2);
-            avr.Free();
+            AvrJobs.WriteEepromAndReadBack(Connect(signature));
         }
 
         [Fact]
         public void EraseClearsTheFlashAndResetAnswers()
         {
-            var avr = Connect("1E9502");
-            avr.FLASH = Image(32768);
-            avr.WriteFLASH();
-            Assert.Equal(0u, avr.Erase());
-            avr.RefreshFLASH();
-            Assert.All(avr.FLASH, b => Assert.Equal(0xFF, b));
-            Assert.Equal(0u, avr.Reset(5));
-            avr.Free();
+            AvrJobs.EraseAndReset(Connect("1E9502"));
         }
 
         [Fact]
         public void FuseAndLockBytesReadAndSet()
         {
-            var avr = Connect("1E9307");
-            var fuse = avr.Low_Fuse;
-            Assert.Equal(0u, fuse.ReadStatus("ATmega8"));
-            Assert.Equal("CKCEL0", fuse.name[0]);
-            Assert.Equal("BODLEVEL", fuse.name[7]);
-            var bits = new[] { true, false, false, true, true, true, false, true };
-            fuse.status = bits;
-            avr.High_Fuse.status = new[] { true, true, true, true, true, true, false, true };
-            fuse.ReadStatus("ATmega8");
-            Assert.Equal(bits, fuse.status);
-            Assert.Equal(0u, avr.High_Fuse.ReadStatus("ATmega8"));
-            Assert.False(avr.High_Fuse.status[6]);
-            Assert.Equal("WDTON", avr.High_Fuse.name[6]);
-
-            avr.Lock_Bits.status = new[] { false, false, true, true, true, true, false, false };
-            avr.Lock_Bits.ReadStatus("ATmega8");
-            Assert.Equal(new[] { false, false, true, true, true, true, true, true }, avr.Lock_Bits.status);
-            Assert.Equal("BLB12", avr.Lock_Bits.name[5]);
-            Assert.Equal(0u, avr.Extended_Fuse.ReadStatus("ATmega8"));
-            avr.Free();
+            var fuses = AvrJobs.SetAndReadFuses(Connect("1E9307"));
+            Assert.Equal(("CKCEL0", "WDTON", "", "BLB12"), (fuses[0].name[0], fuses[1].name[6], fuses[2].name[0], fuses[3].name[5]));
         }
 
         [Fact]

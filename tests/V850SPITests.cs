@@ -45,7 +45,7 @@ namespace LANDARA.Tests
             nec.OnLoadStepFLASH += (s, e) => steps++;
             Assert.Equal(0u, nec.Reset(1));
             Assert.Equal(0u, nec.Erase());
-            nec.FLASH = AVRmicroSPITests.Image(131072);
+            nec.FLASH = AvrJobs.Image(131072);
             nec.WriteFLASH();
             Assert.Empty(errors);
             Assert.Equal(512, steps);

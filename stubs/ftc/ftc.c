@@ -98,6 +98,15 @@ void ftc_clear(ftc_adapter *a)
     a->count = 0;
 }
 
+unsigned ftc_clear_sequence(void *handle)
+{
+    ftc_adapter *a = ftc_find(handle);
+    if (!a)
+        return FTC_INVALID_HANDLE;
+    ftc_clear(a);
+    return FTC_SUCCESS;
+}
+
 unsigned ftc_execute(void *handle, unsigned (*run)(const ftc_cmd *, unsigned char *), unsigned char *read, unsigned *returned)
 {
     ftc_adapter *a = ftc_find(handle);

@@ -32,6 +32,7 @@ unsigned ftc_frequency(unsigned divisor);
 unsigned ftc_set_clock(void *handle, unsigned divisor, unsigned *hz); /* hz may be NULL */
 void ftc_queue(ftc_adapter *a, int kind, unsigned skip, unsigned count, const unsigned char *bytes, unsigned len);
 void ftc_clear(ftc_adapter *a);
+unsigned ftc_clear_sequence(void *handle);
 /* Runs the sequence in order through run, which gives the bytes each command reads; empties it. */
 unsigned ftc_execute(void *handle, unsigned (*run)(const ftc_cmd *, unsigned char *), unsigned char *read, unsigned *returned);
 

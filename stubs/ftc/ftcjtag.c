@@ -59,11 +59,7 @@ unsigned JTAG_SetClock(void *handle, unsigned divisor, unsigned *hz)
 
 unsigned JTAG_ClearDeviceCmdSequence(void *handle)
 {
-    ftc_adapter *a = ftc_find(handle);
-    if (!a)
-        return FTC_INVALID_HANDLE;
-    ftc_clear(a);
-    return FTC_SUCCESS;
+    return ftc_clear_sequence(handle);
 }
 
 unsigned JTAG_AddDeviceWriteCmd(void *handle, int instruction, unsigned bits, const unsigned char *data, unsigned bytes, unsigned state)

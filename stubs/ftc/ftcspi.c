@@ -63,11 +63,7 @@ unsigned SPI_SetClock(void *handle, unsigned divisor, unsigned *hz)
 
 unsigned SPI_ClearDeviceCmdSequence(void *handle)
 {
-    ftc_adapter *a = ftc_find(handle);
-    if (!a)
-        return FTC_INVALID_HANDLE;
-    ftc_clear(a);
-    return FTC_SUCCESS;
+    return ftc_clear_sequence(handle);
 }
 
 unsigned SPI_AddDeviceReadCmd(void *handle, void *start, int msb, int pos, unsigned control_bits, const unsigned char *control, unsigned control_bytes,
