@@ -67,15 +67,17 @@ unsigned ftc_set_clock(void *handle, unsigned divisor, unsigned *hz)
     ftc_adapter *a = ftc_find(handle);
     if (!a)
         return FTC_INVALID_HANDLE;
-    a->divisor = divisor;
     if (hz)
         *hz = ftc_frequency(divisor);
     return FTC_SUCCESS;
 }
 
-void ftc_queue(ftc_adapter *a, int kind, unsigned skip, unsigned count, const unsigned char *bytes, unsigned len)
+unsigned ftc_queue(void *handle, int kind, unsigned skip, unsigned count, const unsigned char *bytes, unsigned len)
 {
+    ftc_adapter *a = ftc_find(handle);
     ftc_cmd *c;
+    if (!a)
+        return FTC_INVALID_HANDLE;
     if (a->count == a->cap) {
         a->cap = a->cap ? a->cap * 2 : 64;
         a->seq = realloc(a->seq, a->cap * sizeof *a->seq);
@@ -88,6 +90,7 @@ void ftc_queue(ftc_adapter *a, int kind, unsigned skip, unsigned count, const un
     c->bytes = malloc(len ? len : 1);
     if (len)
         memcpy(c->bytes, bytes, len);
+    return FTC_SUCCESS;
 }
 
 void ftc_clear(ftc_adapter *a)

@@ -20,7 +20,6 @@ typedef struct {
 
 typedef struct {
     int open;
-    unsigned divisor;
     ftc_cmd *seq;
     unsigned count, cap;
 } ftc_adapter;
@@ -30,7 +29,8 @@ ftc_adapter *ftc_find(void *handle); /* NULL unless the handle is open */
 unsigned ftc_close(void *handle);
 unsigned ftc_frequency(unsigned divisor);
 unsigned ftc_set_clock(void *handle, unsigned divisor, unsigned *hz); /* hz may be NULL */
-void ftc_queue(ftc_adapter *a, int kind, unsigned skip, unsigned count, const unsigned char *bytes, unsigned len);
+/* Adds a command to the handle's sequence. */
+unsigned ftc_queue(void *handle, int kind, unsigned skip, unsigned count, const unsigned char *bytes, unsigned len);
 void ftc_clear(ftc_adapter *a);
 unsigned ftc_clear_sequence(void *handle);
 /* Runs the sequence in order through run, which gives the bytes each command reads; empties it. */

@@ -22,15 +22,6 @@ static unsigned run(const ftc_cmd *c, unsigned char *read)
     return n;
 }
 
-static unsigned queue(void *handle, int kind, unsigned bits, const unsigned char *data, unsigned bytes)
-{
-    ftc_adapter *a = ftc_find(handle);
-    if (!a)
-        return FTC_INVALID_HANDLE;
-    ftc_queue(a, kind, 0, bits, data, bytes);
-    return FTC_SUCCESS;
-}
-
 unsigned JTAG_OpenEx(const char *name, unsigned location, void **handle)
 {
     return ftc_open(name, location, handle);
@@ -64,17 +55,17 @@ unsigned JTAG_ClearDeviceCmdSequence(void *handle)
 
 unsigned JTAG_AddDeviceWriteCmd(void *handle, int instruction, unsigned bits, const unsigned char *data, unsigned bytes, unsigned state)
 {
-    return queue(handle, instruction ? INSTRUCTION : 0, bits, data, bytes);
+    return ftc_queue(handle, instruction ? INSTRUCTION : 0, 0, bits, data, bytes);
 }
 
 unsigned JTAG_AddDeviceReadCmd(void *handle, int instruction, unsigned bits, unsigned state)
 {
-    return queue(handle, (instruction ? INSTRUCTION : 0) | READ, bits, NULL, 0);
+    return ftc_queue(handle, (instruction ? INSTRUCTION : 0) | READ, 0, bits, NULL, 0);
 }
 
 unsigned JTAG_AddDeviceWriteReadCmd(void *handle, int instruction, unsigned bits, const unsigned char *data, unsigned bytes, unsigned state)
 {
-    return queue(handle, (instruction ? INSTRUCTION : 0) | READ, bits, data, bytes);
+    return ftc_queue(handle, (instruction ? INSTRUCTION : 0) | READ, 0, bits, data, bytes);
 }
 
 unsigned JTAG_ExecuteCmdSequence(void *handle, unsigned char *read, unsigned *returned)

@@ -69,23 +69,15 @@ unsigned SPI_ClearDeviceCmdSequence(void *handle)
 unsigned SPI_AddDeviceReadCmd(void *handle, void *start, int msb, int pos, unsigned control_bits, const unsigned char *control, unsigned control_bytes,
                               int in_msb, int in_pos, unsigned read_bits, void *high)
 {
-    ftc_adapter *a = ftc_find(handle);
     ftc_cmd c = transfer(READ, control_bits, control, read_bits, NULL);
-    if (!a)
-        return FTC_INVALID_HANDLE;
-    ftc_queue(a, c.kind, c.skip, c.count, c.bytes, c.len);
-    return FTC_SUCCESS;
+    return ftc_queue(handle, c.kind, c.skip, c.count, c.bytes, c.len);
 }
 
 unsigned SPI_AddDeviceWriteCmd(void *handle, void *start, int msb, int pos, unsigned control_bits, const unsigned char *control, unsigned control_bytes,
                                int write_data, unsigned data_bits, const unsigned char *data, unsigned data_bytes, void *wait, void *high)
 {
-    ftc_adapter *a = ftc_find(handle);
     ftc_cmd c = transfer(WRITE, control_bits, control, write_data ? data_bits : 0, data);
-    if (!a)
-        return FTC_INVALID_HANDLE;
-    ftc_queue(a, c.kind, c.skip, c.count, c.bytes, c.len);
-    return FTC_SUCCESS;
+    return ftc_queue(handle, c.kind, c.skip, c.count, c.bytes, c.len);
 }
 
 unsigned SPI_ExecuteDeviceCmdSequence(void *handle, unsigned char *read, unsigned *returned)
