@@ -53,7 +53,7 @@ namespace LANDARA.Tests
 
         [Theory]
         [InlineData("1E9307")] // no EEPROM page size: byte access
-        [InlineData("1E9404")] // page access
+        [InlineData("1E9702")] // page access, pages of 8, more than 256 pages
         public void WritesEepromAndReadsItBack(string signature)
         {
             AvrJobs.WriteEepromAndReadBack(Connect(signature));

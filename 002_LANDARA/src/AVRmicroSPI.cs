@@ -584,22 +584,22 @@ namespace LANDARA
                     }
                     else
                     {
-                        // Page index counts whole pages already sent: after the last byte of the
-                        // first page (i = size_page - 1) it is 0, after the second page 1, and so
-                        // on. Cast to byte, so it wraps past 255 pages.
-                        byte page = (byte)((i + 1 - size_page) / size_page);
+                        // Address of the first byte of the page just loaded: after the last byte of
+                        // the first page (i = size_page - 1) it is 0, after the second page
+                        // size_page, and so on.
+                        uint page = i + 1 - size_page;
                         this.WriteControlBuffer[0] = 0xC2;
                         switch (size)
                         {
                             case 128: // 1 * 64(128) - AVR AT90S1200
-                                this.WriteControlBuffer[1] = (byte)(page >> 6);
-                                // The page number is split across the two address bytes as page >>
-                                // 6 and page << 2; both switch arms give the same result.
-                                this.WriteControlBuffer[2] = (byte)(page << 2);
+                                this.WriteControlBuffer[1] = (byte)(page >> 8);
+                                // The address goes high byte first; both switch arms give the same
+                                // result.
+                                this.WriteControlBuffer[2] = (byte)page;
                                 break;
                             default: // 2 * 64(128) - AVR ATmega128
-                                this.WriteControlBuffer[1] = (byte)(page >> 6);
-                                this.WriteControlBuffer[2] = (byte)(page << 2);
+                                this.WriteControlBuffer[1] = (byte)(page >> 8);
+                                this.WriteControlBuffer[2] = (byte)page;
                                 break;
                         }
                         
