@@ -23,9 +23,9 @@ namespace LANDARA.Tests
             Assert.Equal(5u, avr.clockDivisor);
             Assert.Equal("1 МГц", avr.clockFrequencyHz);
             avr.Free();
-            avr = Connect("1E9702");
-            Assert.Equal(("ATmega128", 4096u), (avr.mySignature.Device, avr.mySignature.SizeEEPRomMemory));
-            avr.Free();
+            using (avr = Connect("1E9702"))
+                Assert.Equal(("ATmega128", 4096u), (avr.mySignature.Device, avr.mySignature.SizeEEPRomMemory));
+            Assert.False(avr.Link);
         }
 
         [Fact]

@@ -24,6 +24,7 @@ namespace LANDARA.Tests
             avr.OnLoadStepFLASH += (s, e) => steps.Add(e.Index);
             avr.Erase();
             avr.FLASH = image;
+            Assert.Same(image, avr.FLASH);
             avr.WriteFLASH();
             avr.RefreshFLASH();
             Assert.Equal(image, avr.FLASH);
@@ -44,6 +45,7 @@ namespace LANDARA.Tests
             var steps = 0;
             avr.OnLoadStepEEPROM += (s, e) => steps++;
             avr.EEPROM = bytes;
+            Assert.Same(bytes, avr.EEPROM);
             avr.WriteEEPROM();
             avr.RefreshEEPROM();
             Assert.Equal(bytes, avr.EEPROM);

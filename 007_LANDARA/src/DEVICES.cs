@@ -4,7 +4,7 @@ using System.ComponentModel;
 namespace LANDARA
 {
     //Базовый класс для всех программаторов
-    public abstract class DEVICES : Component
+    public abstract class DEVICES : Component, IDisposable
     {
         public uint clockFrequencyHz;
         protected uint Divisor;
@@ -56,8 +56,8 @@ namespace LANDARA
         /// </summary>
         public byte[] EEPROM
         {
-            // Reads from the chip only on the first get; later gets return the cached array, which
-            // may hold edits made through the setter or to the array itself.
+            // Reads from the chip only while nothing is cached; later gets return the cached array,
+            // which may be the one given to the setter or hold edits made to the array itself.
             get
             {
                 //Если память не считана то считать
@@ -78,12 +78,16 @@ namespace LANDARA
             {
                 //Проверяем что размер массива соответствует памяти
                 if (tSignature.SizeEEPRomMemory == value.Length)
+                {
                     fEEPROM = value;
+                    ReadEEPROM = true;
+                }
                 else
                 {
-                    // On a size mismatch the cached array is dropped before the throw, so a later
-                    // WriteEEPROM passes null to the device.
+                    // On a size mismatch the cached array is dropped before the throw, so the next
+                    // get reads the chip again and a WriteEEPROM before it passes null to the device.
                     fEEPROM = null;
+                    ReadEEPROM = false;
                     throw new Exception("Массив не соответствует сигнатуре");
                 }
             }
@@ -110,10 +114,14 @@ namespace LANDARA
             {
                 //Проверяем что размер массива соответствует памяти
                 if (tSignature.SizeFlashMemory == value.Length)
+                {
                     fFLASH = value;
+                    ReadFLASH = true;
+                }
                 else
                 {
                     fFLASH = null;
+                    ReadFLASH = false;
                     throw new Exception("Массив не соответствует сигнатуре");
                 }
             }
@@ -524,9 +532,10 @@ namespace LANDARA
         }
         public void Dispose()
         {
-            // This closes the device but leaves the handle set, so the finalizer will call
-            // CloseDevice again unless Free was used.
-            CloseDevice();
+            // Also what a using block or a container calls: it closes the device and clears the
+            // handle, as Free does, then disposes the component.
+            Free();
+            base.Dispose();
         }
     }
 }
