@@ -42,8 +42,8 @@ namespace LANDARA.Tests
             table.Columns.Add("address");
             for (int j = 0; j < 16; j++) table.Columns.Add(j.ToString("X"));
             var random = new Random(7);
-            var bytes = new byte[0x10100];
-            for (int i = 0; i < bytes.Length; i++) bytes[i] = i < 0x40 || i >= 0x10040 ? (byte)random.Next(256) : (byte)0xFF;
+            var bytes = new byte[0x30100];
+            for (int i = 0; i < bytes.Length; i++) bytes[i] = (i & 0xFFFF) < 0x40 ? (byte)random.Next(256) : (byte)0xFF;
             for (int row = 0; row < bytes.Length / 16; row++)
             {
                 object[] cells = new object[17];

@@ -138,7 +138,7 @@ namespace LANDARA
                 case 0:
                     for (index2 = Convert.ToInt32(adrstr, 16); index2 < Convert.ToInt32(adrstr, 16) + lenstr; index2++)
                         if ((index2 + newadr) >= maxs * maxb || (index2 < 0)) return -1;
-                        else memo[(index2 + newadr) / maxb, index2 % maxb] = masdata[4 + index2 - Convert.ToInt32(adrstr, 16)];
+                        else memo[(index2 + newadr) / maxb, (index2 + newadr) % maxb] = masdata[4 + index2 - Convert.ToInt32(adrstr, 16)];
                     break;
                     // Расширенный адрес
                 case 2:
@@ -152,8 +152,8 @@ namespace LANDARA
                     newadr = Convert.ToInt32(d_strok, 16) * 16;
                     break;
             }
-            // This returns the start of the next record. It assumes every line ends in exactly CR
-            // LF; LF-only files will misalign.
+            // This returns the start of the next record, after a line end of CR LF or of LF alone.
+            if (index + blen - 2 < buffer.Length && buffer[index + blen - 2] == '\n') blen--;
             return index + blen;
         }
 
@@ -199,10 +199,9 @@ namespace LANDARA
                     // each data byte takes 2 chars.
                     if (clear_data) clen += 13 + (sData.Tables[num_table].Columns.Count - 1) * 2;
                 }
-                // This adds room for one extended address record (17 bytes) and the end-of-file
-                // record (13 bytes). A table long enough to need more than one extended record
-                // would overflow this buffer, which would be caught as a false return.
-                clen += 13 + 17; // запас на адресацию
+                // This adds room for the end-of-file record (13 bytes) and for an extended address
+                // record (17 bytes) for each 64 KiB that the table reaches.
+                clen += 13 + 17 * (1 + sData.Tables[num_table].Rows.Count * (sData.Tables[num_table].Columns.Count - 1) / 0x10000); // запас на адресацию
 
                 // Создание буфера под входные данные
                 byte[] data_file = new byte[clen];
@@ -226,8 +225,8 @@ namespace LANDARA
                     // Необходимо вставить смещение 
                     byte[] data_help = new byte[7];
                     // Each time the threshold is crossed, the segment becomes polex/16 and polex
-                    // doubles. For example, at 0x10000 the segment is 0x1000, then the next
-                    // threshold is 0x20000. This is emitted even if the row itself is all FF.
+                    // steps on by 0x10000. For example, at 0x10000 the segment is 0x1000, then the
+                    // next threshold is 0x20000. This is emitted even if the row itself is all FF.
                     if (ik >= polex)
                     {
                         data_help[0] = 2;
@@ -236,7 +235,7 @@ namespace LANDARA
                         data_help[3] = 2;
                         data_help[4] = (byte)((polex / 16) >> 8);
                         data_help[5] = (byte)((polex / 16));
-                        polex *= 2;
+                        polex += 0x10000;
                         resetadr = true;
                         data_help[6] = (byte)crc(data_help, 6);
                     }
