@@ -282,8 +282,9 @@ namespace LANDARA
                 }
                 else
                 {
-                    // If device initialisation fails, the stored handle is cleared, so later
-                    // helpers that check for a zero handle queue nothing.
+                    // If device initialisation fails, the adapter is closed and the stored handle
+                    // is cleared, so later helpers that check for a zero handle queue nothing.
+                    JTAG_Close(ftHandle);
                     this.ftHandle = IntPtr.Zero;
                     return this.ftHandle;
                 }
@@ -498,6 +499,7 @@ namespace LANDARA
             uint nByte = (uint)fFLASH.Length;
             uint BlockSize = size_page/2;
             ftStatus = ProgBegin();
+            if (ftStatus != 0) { CheckError(this, ftStatus); return ftStatus; }
             ftStatus = JTAG_ClearDeviceCmdSequence(ftHandle);
             if (ftStatus != 0) { CheckError(this, ftStatus); return ftStatus; }
             byte[] DataSend = { 0x10, 0x23 };
@@ -593,10 +595,8 @@ namespace LANDARA
             WriteDataBuffer[1] = 0x23; 
             WriteDataBuffer[0] = 0x00;
             ftStatus = JTAG_AddDeviceWriteCmd(ftHandle, false, 15, WriteDataBuffer, 2, PAUSE_DR);
-            // This fills bytes 2 and 3, but the write that follows sends two bytes from the start
-            // of WriteDataBuffer.
-            WriteDataBuffer[3] = 0x33; 
-            WriteDataBuffer[2] = 0x00;
+            WriteDataBuffer[1] = 0x33; 
+            WriteDataBuffer[0] = 0x00;
             ftStatus = JTAG_AddDeviceWriteCmd(ftHandle, false, 15, WriteDataBuffer, 2, PAUSE_DR);
             WriteDataBuffer[0] = 0x04;//IR 0x4 (PROG_ENABLE)
             ftStatus = JTAG_AddDeviceWriteCmd(ftHandle, true, 4, WriteDataBuffer, 1, PAUSE_DR);
