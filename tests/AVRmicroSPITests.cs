@@ -69,7 +69,7 @@ namespace LANDARA.Tests
         public void FuseAndLockBytesReadAndSet()
         {
             var fuses = AvrJobs.SetAndReadFuses(Connect("1E9307"));
-            Assert.Equal(("CKCEL0", "WDTON", "", "BLB12"), (fuses[0].name[0], fuses[1].name[6], fuses[2].name[0], fuses[3].name[5]));
+            Assert.Equal(("CKSEL0", "WDTON", "", "BLB12"), (fuses[0].name[0], fuses[1].name[6], fuses[2].name[0], fuses[3].name[5]));
         }
 
         [Fact]

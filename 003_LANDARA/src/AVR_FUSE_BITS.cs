@@ -119,8 +119,7 @@ namespace LANDARA
                 case 2:                    
                     if (Device == "ATmega64" || Device == "ATmega8" || Device == "ATmega32" || Device == "ATmega128")
                     {
-                        // Index 0 is spelled CKCEL0 here, and callers see that exact string.
-                        Name[0] = "CKCEL0";
+                        Name[0] = "CKSEL0";
                         Name[1] = "CKSEL1";
                         Name[2] = "CKSEL2";
                         Name[3] = "CKSEL3";
@@ -131,7 +130,7 @@ namespace LANDARA
                     }
                     if (Device == "ATtiny2313" || Device == "ATmega162")
                     {
-                        Name[0] = "CKCEL0";
+                        Name[0] = "CKSEL0";
                         Name[1] = "CKSEL1";
                         Name[2] = "CKSEL2";
                         Name[3] = "CKSEL3";
