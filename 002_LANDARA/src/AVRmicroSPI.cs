@@ -274,11 +274,15 @@ namespace LANDARA
             if (temp_handle == IntPtr.Zero || ftStatus != 0)
                 return IntPtr.Zero;
 
-            // ftHandle is set only when initialisation succeeds; on failure it is reset to zero.
+            // ftHandle is set only when initialisation succeeds; on failure the adapter is closed
+            // and it is reset to zero.
             if ((this.ftStatus = SPI_InitDevice(temp_handle, this.clockDivisor)) == 0)
                 this.ftHandle = temp_handle;
             else
+            {
+                SPI_Close(temp_handle);
                 this.ftHandle = IntPtr.Zero;
+            }
 
             return ftHandle;
         }
@@ -867,7 +871,8 @@ namespace LANDARA
             this.WriteControlBuffer[2] = 0x00;
             this.WriteControlBuffer[3] = 0x00;
             // Clocks out only the first two enable bytes and reads 16 bits back; ReadDataBuffer[0]
-            // must hold the 0x53 echo. 0x64 is returned when it does not.
+            // must hold the 0x53 echo. 0x64 is returned, and kept in ftStatus for the callers that
+            // return it, when it does not.
             this.ftStatus = SPI_Read(this.ftHandle, ref StartCondition, true, false, 16, this.WriteControlBuffer, 2, true, false, 16, this.ReadDataBuffer, out this.numBytesReturned, ref HighInputOutputPinsData);
             if (this.ftStatus != 0)
             {
@@ -875,7 +880,7 @@ namespace LANDARA
                 return ftStatus;
             }
             if (ReadDataBuffer[0] != 0x53)
-                return 0x64;
+                return this.ftStatus = 0x64;
             return ftStatus;
         }
         protected override UInt32 ProgEnd()
@@ -972,6 +977,7 @@ namespace LANDARA
             if (ProgBegin() != 0)
                 return false;
             this.WriteControlBuffer[0] = 0x38;
+            this.WriteControlBuffer[1] = 0x00;
             this.WriteControlBuffer[2] = Convert.ToByte(adres);
             // Only the low two bits of adres are used, so addresses 0 to 3 are reachable.
             this.WriteControlBuffer[2] &= 0x03;
@@ -993,7 +999,7 @@ namespace LANDARA
         {
             byte val = 0;
 
-            if (ProgBegin() != 0)
+            if ((e.Status = ProgBegin()) != 0)
                 return;
 
             // Packs the eight fuse flags into one byte, bit j from e.bit[j]; e.g. bits 0 and 3 set
@@ -1035,16 +1041,21 @@ namespace LANDARA
                 default:
                     return;
             }
-            // The write status is not checked; the 11 ms sleep covers the fuse write time before
-            // programming ends.
-            SPI_Write(this.ftHandle, ref StartCondition, true, false, 24, this.WriteControlBuffer, 3, true, 8, this.WriteDataBuffer, 1, ref WaitDataWriting, ref HighInputOutputPinsData);
+            // A failed write is reported and its status given back in e; the 11 ms sleep covers the
+            // fuse write time before programming ends.
+            this.ftStatus = SPI_Write(this.ftHandle, ref StartCondition, true, false, 24, this.WriteControlBuffer, 3, true, 8, this.WriteDataBuffer, 1, ref WaitDataWriting, ref HighInputOutputPinsData);
+            if (this.ftStatus != 0)
+            {
+                this.CheckError(this, ftStatus);
+                e.Status = ftStatus;
+            }
             System.Threading.Thread.Sleep(11);
             ProgEnd();
         }
 
         protected override void fOnReadFuseAndLock(object sender, MyFuseBits e)
         {
-            if (ProgBegin() != 0)
+            if ((e.Status = ProgBegin()) != 0)
                 return;
 
             switch (e.Fnum)

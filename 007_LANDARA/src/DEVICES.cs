@@ -244,13 +244,11 @@ namespace LANDARA
             {
                 //Выделяем память
                 fEEPROM = new byte[tSignature.SizeEEPRomMemory];
-                // The flag is set before the read, so a failed ReadEEPROMDevice still marks the
-                // memory as read and later gets return the zero-filled buffer without retrying;
-                // call RefreshEEPROM to read again.
+                // The flag is set before the read; a failed ReadEEPROMDevice clears it again, so the
+                // next get reads again, and its code goes to OnError.
                 ReadEEPROM = true;
-                // The return code of the device read is ignored here; a derived class has to
-                // report failures through CheckError.
-                ReadEEPROMDevice( ref fEEPROM);
+                uint ret = ReadEEPROMDevice( ref fEEPROM);
+                if (ret != 0) { ReadEEPROM = false; CheckError(this, ret); }
             }
             else
             {
@@ -276,12 +274,12 @@ namespace LANDARA
 
                 //Выделяем память
                 fFLASH = new byte[tSignature.SizeFlashMemory];
-                // Same rule as for EEPROM: the flag is set before the read, so a failed read is
-                // not retried by the getter, only by RefreshFLASH.
+                // Same rule as for EEPROM: a failed read is reported and read again by the next get.
                 ReadFLASH = true;
                 // The page size from the signature is passed so the derived reader can fetch
                 // memory page by page.
-                ReadFLASHDevice( ref fFLASH, tSignature.FLASHPageSize);
+                uint ret = ReadFLASHDevice( ref fFLASH, tSignature.FLASHPageSize);
+                if (ret != 0) { ReadFLASH = false; CheckError(this, ret); }
             }
             else
             {
@@ -490,15 +488,15 @@ namespace LANDARA
                 return tSignature;
             }
         }
-        public void WriteFLASH()
+        public uint WriteFLASH()
         {
             // Without a signature the page size is unknown, so nothing is written and no error is
             // raised.
             if (tSignature == null)
-                return;
-            // Writes the cached array as it stands; if FLASH was never read or set, fFLASH is null
-            // here.
-            WriteFLASHDevice(tSignature.FLASHPageSize, fFLASH);
+                return 0;
+            // Writes the cached array as it stands and returns the device's code, 0 on success; if
+            // FLASH was never read or set, fFLASH is null here.
+            return WriteFLASHDevice(tSignature.FLASHPageSize, fFLASH);
         }
         public void Free()
         {
@@ -522,13 +520,13 @@ namespace LANDARA
             // because the clockDivisor getter reads this field.
             Divisor = value;
         }
-        public void WriteEEPROM()
+        public uint WriteEEPROM()
         {
             if (tSignature == null)
-                return;
+                return 0;
             // EEPROM is written in pages of E2PageSize from the signature, using the cached array
-            // as it stands.
-            WriteEEPROMDevice(tSignature.E2PageSize, fEEPROM);
+            // as it stands; the device's code is returned, 0 on success.
+            return WriteEEPROMDevice(tSignature.E2PageSize, fEEPROM);
         }
         public void Dispose()
         {
