@@ -1,5 +1,5 @@
 // Stand-in for FTDI's managed D2XX driver wrapper (FTD2XX_NET), which no registry serves, and for
-// the adapters plugged into this machine. Only the members that 005_LANDARA calls are here.
+// the adapters plugged into this machine. Only the members that the library's ports call are here.
 // The attached adapters come from the setting FTDI_DEVICES: their descriptions, separated by ';',
 // in the driver's order; unset or empty means nothing is plugged in. An open channel behaves as a
 // loopback plug: what is written is read back, in order.
