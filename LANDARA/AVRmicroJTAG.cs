@@ -118,12 +118,12 @@ namespace LANDARA
             // With no readable signature this returns 0 without erasing, the same value as
             // success.
             if(!TestLink()) return 0;
-            // Erase is issued as four command pairs under instruction 5. After a 32 ms wait,
+            // Erase is issued as four command pairs under PROG_COMMANDS. After a 32 ms wait,
             // completion is polled up to 10 times with 0x33.
             byte[] Erase = { 0x80, 0x23, 0x80, 0x31, 0x80, 0x33, 0x80, 0x33 };
             ftStatus = ProgBegin();
             if (ftStatus != 0) { CheckError(this, ftStatus); return ftStatus; }
-            ftStatus = AVRmicro_SendCommand(0x5);
+            ftStatus = AVRmicro_SendCommand(CONSTS.AVR_PROG_COMMANDS);
             ftStatus = AVRmicro_SendData(Erase);
             byte[] CMD = { 0x80, 0x33 };
             ftStatus = JTAG_ExecuteCmdSequence(ftHandle, ReadCMDBuffer, out numBytesReturned);
@@ -206,7 +206,7 @@ namespace LANDARA
             ftStatus = ProgBegin();
             if (ftStatus != 0) { CheckError(this, ftStatus); return; }
             ftStatus = JTAG_ClearDeviceCmdSequence(ftHandle);
-            ftStatus = AVRmicro_SendCommand(0x5);
+            ftStatus = AVRmicro_SendCommand(CONSTS.AVR_PROG_COMMANDS);
             ftStatus = AVRmicro_SendData(FuseSet);
             ftStatus = JTAG_ExecuteCmdSequence(ftHandle, ReadCMDBuffer, out numBytesReturned);
 
@@ -214,14 +214,14 @@ namespace LANDARA
             bool b = true;
             int i = 0;
             // The fixed wait comes before polling. Up to 10 more polls follow, 1 ms apart, before
-            // code 0x65 is reported.
+            // ERROR_WRITE is reported.
             System.Threading.Thread.Sleep(9);
             while (b && i < 10)
             {
                 if (!AVRmicro_Analiz(FuseTest)) { i++; System.Threading.Thread.Sleep(1); }
                 else b = false;
             }
-            if (b) CheckError(this, 0x65);
+            if (b) CheckError(this, CONSTS.ERROR_WRITE);
             ftStatus = ProgEnd();
         }
 
@@ -255,7 +255,7 @@ namespace LANDARA
             ftStatus = ProgBegin();
             if (ftStatus != 0) { CheckError(this, ftStatus); return; }
             ftStatus = JTAG_ClearDeviceCmdSequence(ftHandle);
-            ftStatus = AVRmicro_SendCommand(0x5);
+            ftStatus = AVRmicro_SendCommand(CONSTS.AVR_PROG_COMMANDS);
             ftStatus = AVRmicro_SendData(FuseSet);
             ftStatus = AVRmicro_GetData(FuseTest);
             ftStatus = JTAG_ExecuteCmdSequence(ftHandle, ReadCMDBuffer, out numBytesReturned);
@@ -360,7 +360,7 @@ namespace LANDARA
             ftStatus = ProgBegin();
             if (ftStatus != 0) { CheckError(this, ftStatus); return ftStatus; }// error
             byte[] DataSend = { 0x2, 0x23 };
-            ftStatus = AVRmicro_SendCommand(0x5);
+            ftStatus = AVRmicro_SendCommand(CONSTS.AVR_PROG_COMMANDS);
             ftStatus = AVRmicro_SendData(DataSend);
             if (ftStatus != 0) { CheckError(this, ftStatus); return ftStatus; }// error
             for (uint nByteRead = 0; nByteRead < (nByte/2); nByteRead = (uint)(nByteRead + BlockSize))
@@ -372,7 +372,7 @@ namespace LANDARA
                     ftStatus = AVRmicro_SendData(DataSend);
                 DataSend = new byte[] { (byte)(nByteRead >> 8), 0x07, (byte)(nByteRead), 0x03 };
                 ftStatus = AVRmicro_SendData(DataSend);
-                ftStatus = AVRmicro_SendCommand(0x7);
+                ftStatus = AVRmicro_SendCommand(CONSTS.AVR_PROG_PAGEREAD);
                 // The read is 8 bits longer than the page. The copy below skips the first returned
                 // byte and takes BlockSize * 2 data bytes from index 1.
                 ftStatus = JTAG_AddDeviceReadCmd(ftHandle, false, BlockSize * 16 + 8, PAUSE_DR);
@@ -385,7 +385,7 @@ namespace LANDARA
                 RunStepFLASH(this, nByteRead * 2);
                 if (nByteRead < nByte)
                 {
-                    ftStatus = AVRmicro_SendCommand(0x5);
+                    ftStatus = AVRmicro_SendCommand(CONSTS.AVR_PROG_COMMANDS);
                 }
             }
             return ProgEnd();
@@ -402,7 +402,7 @@ namespace LANDARA
             ftStatus = ProgBegin();
             if (ftStatus != 0) { CheckError(this, ftStatus); return ftStatus; }// error
             byte[] DataSend = { 0x3, 0x23 };
-            ftStatus = AVRmicro_SendCommand(0x5);
+            ftStatus = AVRmicro_SendCommand(CONSTS.AVR_PROG_COMMANDS);
             ftStatus = AVRmicro_SendData(DataSend);
             if (ftStatus != 0) CheckError(this, ftStatus); // error
             for (uint nByteRead = 0; nByteRead < nByte; nByteRead++)
@@ -447,7 +447,7 @@ namespace LANDARA
             if (ftStatus != 0) { CheckError(this, ftStatus); return ftStatus; }// error
             ftStatus = JTAG_ClearDeviceCmdSequence(ftHandle);
             byte[] DataSend = { 0x11, 0x23 };
-            ftStatus = AVRmicro_SendCommand(0x5);
+            ftStatus = AVRmicro_SendCommand(CONSTS.AVR_PROG_COMMANDS);
             ftStatus = AVRmicro_SendData(DataSend);
             // Each page is loaded one byte at a time, each with its own low address. The page
             // write below then commits the whole page.
@@ -468,8 +468,8 @@ namespace LANDARA
                     ftStatus = AVRmicro_SendData(DataSend);
                 }
                 // These four pairs trigger the EEPROM page write. After a 4 ms wait the completion
-                // bit is polled up to 10 times, 1 ms apart, and 0x65 is reported if it never
-                // clears.
+                // bit is polled up to 10 times, 1 ms apart, and ERROR_WRITE is reported if it
+                // never clears.
                 DataSend = new byte[] { 0x00, 0x33, 0x00, 0x31, 0x00, 0x33, 0x00, 0x33 };
                 ftStatus = AVRmicro_SendData(DataSend);
                 ftStatus = JTAG_ExecuteCmdSequence(ftHandle, ReadCMDBuffer, out numBytesReturned);
@@ -485,7 +485,7 @@ namespace LANDARA
                     { i++; System.Threading.Thread.Sleep(1); }
                     else b = false;
                 }
-                if (b) CheckError(this, 0x65);
+                if (b) CheckError(this, CONSTS.ERROR_WRITE);
             }
             // A final progress call with the last index marks the write as finished.
             RunStepEEPROM(this, nByte-1);
@@ -503,7 +503,7 @@ namespace LANDARA
             ftStatus = JTAG_ClearDeviceCmdSequence(ftHandle);
             if (ftStatus != 0) { CheckError(this, ftStatus); return ftStatus; }
             byte[] DataSend = { 0x10, 0x23 };
-            ftStatus = AVRmicro_SendCommand(0x5);
+            ftStatus = AVRmicro_SendCommand(CONSTS.AVR_PROG_COMMANDS);
             ftStatus = AVRmicro_SendData(DataSend);
             for (uint nByteRead = 0; nByteRead < nByte/2; nByteRead = nByteRead + BlockSize)
             {
@@ -511,9 +511,9 @@ namespace LANDARA
                 ftStatus = AVRmicro_SendData(DataSend);
                 DataSend = new byte[] { (byte)(nByteRead >> 8), 0x07, (byte)(nByteRead), 0x03 };
                 ftStatus = AVRmicro_SendData(DataSend);
-                // Instruction 6 opens page loading. The whole page then goes out as one BlockSize
+                // PROG_PAGELOAD opens page loading. The whole page then goes out as one BlockSize
                 // * 16-bit data-register write, taken from WriteDataBuffer.
-                ftStatus = AVRmicro_SendCommand(0x6);
+                ftStatus = AVRmicro_SendCommand(CONSTS.AVR_PROG_PAGELOAD);
                 ftStatus = JTAG_ExecuteCmdSequence(ftHandle, ReadCMDBuffer, out numBytesReturned);
                 if (ftStatus != 0) CheckError(this, ftStatus); // error
                 else
@@ -521,8 +521,8 @@ namespace LANDARA
                 System.Threading.Thread.Sleep(4);
                 ftStatus = JTAG_AddDeviceWriteCmd(ftHandle, false, BlockSize * 16, WriteDataBuffer, BlockSize * 2, PAUSE_DR);
                 if (ftStatus != 0) CheckError(this, ftStatus);
-                ftStatus = AVRmicro_SendCommand(0x5);
-                // Back under instruction 5, these pairs trigger the flash page write. Polling with
+                ftStatus = AVRmicro_SendCommand(CONSTS.AVR_PROG_COMMANDS);
+                // Back under PROG_COMMANDS, these pairs trigger the flash page write. Polling with
                 // 0x37 then waits for it to finish.
                 DataSend = new byte[] { 0x00, 0x37, 0x00, 0x35, 0x00, 0x37, 0x00, 0x37 };
                 ftStatus = AVRmicro_SendData(DataSend);
@@ -538,7 +538,7 @@ namespace LANDARA
                     { i++; System.Threading.Thread.Sleep(1); }
                     else b = false;
                 }
-                if (b)  CheckError(this, 0x65);
+                if (b)  CheckError(this, CONSTS.ERROR_WRITE);
                 RunStepFLASH(this, nByteRead * 2);
             }
             return ProgEnd();
@@ -562,11 +562,11 @@ namespace LANDARA
         protected virtual uint ProgBegin()
         {
             ftStatus = JTAG_ClearDeviceCmdSequence(ftHandle);
-            WriteDataBuffer[0] = 0x0C;//Reset
+            WriteDataBuffer[0] = CONSTS.AVR_RESET;
             ftStatus = JTAG_AddDeviceWriteReadCmd(ftHandle, true, 4, WriteDataBuffer, 1, PAUSE_DR);
-            WriteDataBuffer[0] = 0x03;//IDEL
+            WriteDataBuffer[0] = 0x03;//IDLE
             ftStatus = JTAG_AddDeviceWriteCmd(ftHandle, false, 2, WriteDataBuffer, 1, PAUSE_DR);
-            WriteDataBuffer[0] = 0x04;//PROG_ENABLE
+            WriteDataBuffer[0] = CONSTS.AVR_PROG_ENABLE;
             ftStatus = JTAG_AddDeviceWriteCmd(ftHandle, true, 4, WriteDataBuffer, 1, PAUSE_DR);
             if (ftStatus != 0) { CheckError(this, ftStatus); return ftStatus; }
             // The 16-bit enable value goes out low byte first: 0x70, then 0xA3.
@@ -576,9 +576,9 @@ namespace LANDARA
             ftStatus = JTAG_ExecuteCmdSequence(ftHandle, ReadCMDBuffer, out numBytesReturned);
             if (ftStatus != 0) { CheckError(this, ftStatus); return ftStatus; }
             // The first returned byte comes from the write-read of the 4-bit Reset instruction.
-            // Anything other than 0x01 is treated as no link and reported as 0x64 before any
+            // Anything other than 0x01 is treated as no link and reported as DEVICE_MISSING before any
             // programming step runs.
-            if ((ReadCMDBuffer[0] != 0x01))  { CheckError(this, 0x64); return 0x64;}
+            if ((ReadCMDBuffer[0] != 0x01))  { CheckError(this, CONSTS.DEVICE_MISSING); return CONSTS.DEVICE_MISSING;}
             return ftStatus;
         }
 
@@ -590,7 +590,7 @@ namespace LANDARA
         protected virtual uint ProgEnd()
         {
             ftStatus = JTAG_ClearDeviceCmdSequence(ftHandle);
-            WriteDataBuffer[0] = 0x05;//IR 0x5 (PROG_COMMANIS)
+            WriteDataBuffer[0] = CONSTS.AVR_PROG_COMMANDS;
             ftStatus = JTAG_AddDeviceWriteCmd(ftHandle, true, 4, WriteDataBuffer, 1, PAUSE_DR);
             WriteDataBuffer[1] = 0x23; 
             WriteDataBuffer[0] = 0x00;
@@ -598,12 +598,12 @@ namespace LANDARA
             WriteDataBuffer[1] = 0x33; 
             WriteDataBuffer[0] = 0x00;
             ftStatus = JTAG_AddDeviceWriteCmd(ftHandle, false, 15, WriteDataBuffer, 2, PAUSE_DR);
-            WriteDataBuffer[0] = 0x04;//IR 0x4 (PROG_ENABLE)
+            WriteDataBuffer[0] = CONSTS.AVR_PROG_ENABLE;
             ftStatus = JTAG_AddDeviceWriteCmd(ftHandle, true, 4, WriteDataBuffer, 1, PAUSE_DR);
             WriteDataBuffer[1] = 0x00;
             WriteDataBuffer[0] = 0x00;
             ftStatus = JTAG_AddDeviceWriteCmd(ftHandle, false, 16, WriteDataBuffer, 2, PAUSE_DR);
-            WriteDataBuffer[0] = 0x0C;//IR 0x0C (Reset)
+            WriteDataBuffer[0] = CONSTS.AVR_RESET;
             ftStatus = JTAG_AddDeviceWriteCmd(ftHandle, true, 4, WriteDataBuffer, 1, PAUSE_DR);
             WriteDataBuffer[0] = 0x00;//IDLE
             ftStatus = JTAG_AddDeviceWriteCmd(ftHandle, false, 2, WriteDataBuffer, 1, PAUSE_DR);
@@ -701,7 +701,7 @@ namespace LANDARA
             ftStatus = ProgBegin();
             if (ftStatus != 0) return false;
             ftStatus = JTAG_ClearDeviceCmdSequence(ftHandle);
-            ftStatus = AVRmicro_SendCommand(0x05);
+            ftStatus = AVRmicro_SendCommand(CONSTS.AVR_PROG_COMMANDS);
             ftStatus = AVRmicro_SendData(bSetCALS);
             ftStatus = AVRmicro_GetData(bReadCAL);
             ftStatus = JTAG_ExecuteCmdSequence(ftHandle, ReadCMDBuffer, out numBytesReturned);
@@ -718,14 +718,14 @@ namespace LANDARA
             if (ftHandle == IntPtr.Zero) return ftStatus;
             byte[] value = new byte[3];
             ftStatus = JTAG_ClearDeviceCmdSequence(ftHandle);
-            ftStatus = AVRmicro_SendCommand(1);
+            ftStatus = AVRmicro_SendCommand(CONSTS.AVR_IPCODE);
             if (ftStatus != 0) return ftStatus;
-            // This reads a 32-bit data register after instruction 1 is loaded. The result lands in
+            // This reads a 32-bit data register after IDCODE (AVR_IPCODE) is loaded. The result lands in
             // ReadDataBuffer, not ReadCMDBuffer, so ReadCMDBuffer is left untouched.
             ftStatus = JTAG_AddDeviceReadCmd(ftHandle, false, 32, PAUSE_DR);
             ftStatus = JTAG_ExecuteCmdSequence(ftHandle, ReadDataBuffer, out numBytesReturned);
             // All four bytes at 0xFF means nothing answered on the chain, so this path reports
-            // 0x64 and leaves tSignature unchanged.
+            // DEVICE_MISSING and leaves tSignature unchanged.
             if ((ReadDataBuffer[0] != 0xFF) || (ReadDataBuffer[1] != 0xFF) || (ReadDataBuffer[2] != 0xFF) || (ReadDataBuffer[3] != 0xFF))
             {
                 // The 32 bits are repacked into three signature bytes. For example, reading 3F 94
@@ -738,8 +738,8 @@ namespace LANDARA
                 tSignature = new UNIVERSIAL_SIGNATURE(value[0], value[1], value[2]);
                 return ftStatus;
             }
-            CheckError(this, 0x64);
-            return 0x64;
+            CheckError(this, CONSTS.DEVICE_MISSING);
+            return CONSTS.DEVICE_MISSING;
         }
 
         #endregion

@@ -319,7 +319,7 @@ namespace LANDARA
             this.WriteControlBuffer[3] = 0x00;
             // Up to 10 tries. After each failure programming is ended and the clock divisor is
             // raised by one (a slower SPI clock); the divisor that works is kept. If all ten fail,
-            // the divisor is restored and ftStatus is set to 100.
+            // the divisor is restored and ftStatus is set to DEVICE_MISSING.
             for (int i = 0; i < 10; i++)
             {
                 this.WriteControlBuffer[0] = 0xAC;
@@ -354,9 +354,9 @@ namespace LANDARA
                 this.clockDivisor += 0x01;
                 System.Threading.Thread.Sleep(10);
             }
-            // 100 marks a failed link test. Callers such as Erase and Reset still return 0 in that
+            // DEVICE_MISSING marks a failed link test. Callers such as Erase and Reset still return 0 in that
             // case, so check ftStatus as well.
-            this.ftStatus = 100;
+            this.ftStatus = CONSTS.DEVICE_MISSING;
             this.clockDivisor = IniDivisor;
             return false;
         }
@@ -626,8 +626,8 @@ namespace LANDARA
                         bool flag_writeError = true;
                         UInt32 cntWriteVerify = 0;
                         // Reads the whole page back, up to 10 times with 1 ms between tries. A
-                        // mismatch after all tries reports 103, ends programming and returns
-                        // false, so the caller retries everything byte by byte.
+                        // mismatch after all tries reports ERROR_PAGE_ACCESS, ends programming and
+                        // returns false, so the caller retries everything byte by byte.
                         for (; flag_writeError && cntWriteVerify < 10; )
                         {
                             // The result status is not checked here; a failed read is seen only as
@@ -650,7 +650,7 @@ namespace LANDARA
                         }
                         if (flag_writeError)
                         {
-                            this.CheckError(this, 103);
+                            this.CheckError(this, CONSTS.ERROR_PAGE_ACCESS);
                             this.ProgEnd();
                             return false;
                         }
@@ -702,7 +702,7 @@ namespace LANDARA
                 bool flag_writeError = true;
                 UInt32 cntWriteVerify = 0;
                 // Polls the byte just written up to 10 times, 1 ms apart. On a persistent mismatch
-                // it reports 101 and carries on with the next address.
+                // it reports ERROR_WRITE and carries on with the next address.
                 for (; flag_writeError && cntWriteVerify < 10; )
                 {
                     System.Threading.Thread.Sleep(1);
@@ -725,7 +725,7 @@ namespace LANDARA
                     }
                 }
                 if (flag_writeError)
-                    this.CheckError(this, 101);
+                    this.CheckError(this, CONSTS.ERROR_WRITE);
                 this.RunStepEEPROM(this, i);
             }
 
@@ -828,7 +828,7 @@ namespace LANDARA
                     bool flag_writeError = true;
                     UInt32 cntWriteVerify = 0;
                     // Read-back checks only the first byte of the page, up to 10 tries; a mismatch
-                    // after that is reported as 101 but the write goes on with the next page.
+                    // after that is reported as ERROR_WRITE but the write goes on with the next page.
                     for (; flag_writeError && cntWriteVerify < 10; )
                     {
                         // Stops on a non-zero ftStatus, which TestWriteByteFlash sets from its
@@ -850,7 +850,7 @@ namespace LANDARA
                         System.Threading.Thread.Sleep(1);
                     }
                     if (flag_writeError)
-                        this.CheckError(this, 101);
+                        this.CheckError(this, CONSTS.ERROR_WRITE);
 
                     this.RunStepFLASH(this, (i + 1 - size_page));
                     cntPageByte = 0;
@@ -871,7 +871,7 @@ namespace LANDARA
             this.WriteControlBuffer[2] = 0x00;
             this.WriteControlBuffer[3] = 0x00;
             // Clocks out only the first two enable bytes and reads 16 bits back; ReadDataBuffer[0]
-            // must hold the 0x53 echo. 0x64 is returned, and kept in ftStatus for the callers that
+            // must hold the 0x53 echo. DEVICE_MISSING is returned, and kept in ftStatus for the callers that
             // return it, when it does not.
             this.ftStatus = SPI_Read(this.ftHandle, ref StartCondition, true, false, 16, this.WriteControlBuffer, 2, true, false, 16, this.ReadDataBuffer, out this.numBytesReturned, ref HighInputOutputPinsData);
             if (this.ftStatus != 0)
@@ -880,7 +880,7 @@ namespace LANDARA
                 return ftStatus;
             }
             if (ReadDataBuffer[0] != 0x53)
-                return this.ftStatus = 0x64;
+                return this.ftStatus = CONSTS.DEVICE_MISSING;
             return ftStatus;
         }
         protected override UInt32 ProgEnd()

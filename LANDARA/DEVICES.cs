@@ -161,7 +161,7 @@ namespace LANDARA
 
             // Zero means the open failed; the base OpenDevice always returns zero, so a derived
             // class must override it or every port-taking constructor throws.
-            if(ftHandle != (IntPtr)0)
+            if(ftHandle != IntPtr.Zero)
             init_Device();
             else
                throw new Exception("Ошибка при открытии устройства");
@@ -183,7 +183,7 @@ namespace LANDARA
             // before init_Device and can push it to the hardware; the handle is already open at
             // this point.
             clockDivisor = Divisor;
-            if (ftHandle != (IntPtr)0)
+            if (ftHandle != IntPtr.Zero)
                 init_Device();
             else
                 throw new Exception("Ошибка при открытии устройства");
@@ -206,7 +206,7 @@ namespace LANDARA
             // Only this constructor creates a SIGNATURE and reads it from the chip; the other
             // constructors leave tSignature null, so EEPROM, FLASH and the Refresh methods throw
             // on it until a derived class sets it.
-            if (ftHandle != (IntPtr)0)
+            if (ftHandle != IntPtr.Zero)
             {
                 if (tSignature == null)
                 {
@@ -256,8 +256,8 @@ namespace LANDARA
                 if (OnError_ != null)
                 {
                     MyCodeErrorEventArgs myEvent = new MyCodeErrorEventArgs();
-                    // Code 102 means the signature reports no memory of this kind.
-                    myEvent.CodeError = 102;
+                    // ERROR_READ_MEMORY here means the signature reports no memory of this kind.
+                    myEvent.CodeError = CONSTS.ERROR_READ_MEMORY;
                     OnError_(this, myEvent);
                 }
                 fEEPROM = null;
@@ -287,7 +287,7 @@ namespace LANDARA
                 if (OnError_ != null)
                 {
                     MyCodeErrorEventArgs myEvent = new MyCodeErrorEventArgs();
-                    myEvent.CodeError = 102;
+                    myEvent.CodeError = CONSTS.ERROR_READ_MEMORY;
                     OnError_(this, myEvent);
                 }
                 fFLASH = null;
@@ -329,7 +329,7 @@ namespace LANDARA
         protected virtual IntPtr OpenDevice(PORTS port)
         {
             // Zero is the failure value checked by the constructors.
-            return new IntPtr(0);
+            return IntPtr.Zero;
         }
         /// <summary>
         /// Метод определяется в производном классе и вызывается из базового класа,
@@ -356,11 +356,11 @@ namespace LANDARA
         /// <returns></returns>
         protected virtual uint ReadEEPROMDevice(ref byte[] fEEPROM)
         {
-            // 1000 is the code returned when the programmer does not answer; 0 is success.
+            // ERROR_TEST_LINK is the code returned when the programmer does not answer; 0 is success.
             if (TestLink())
                 return 0;
             else
-                return 1000;
+                return CONSTS.ERROR_TEST_LINK;
 
         }
         /// <summary>
@@ -375,7 +375,7 @@ namespace LANDARA
             if (TestLink())
                 return 0;
             else
-                return 1000;
+                return CONSTS.ERROR_TEST_LINK;
 
         }
         /// <summary>
@@ -386,12 +386,12 @@ namespace LANDARA
         /// <returns></returns>
         protected virtual uint ReadSignature(IntPtr ftHandle)
         {
-            // A zero handle means the device is not open; error 1 is raised to subscribers and
-            // returned.
-            if (ftHandle == (IntPtr)0)
+            // A zero handle means the device is not open; FTC_INVALID_HANDLE is raised to subscribers
+            // and returned.
+            if (ftHandle == IntPtr.Zero)
             {
-                CheckError(this, 1);
-                return 1;
+                CheckError(this, CONSTS.FTC_INVALID_HANDLE);
+                return CONSTS.FTC_INVALID_HANDLE;
             }
             else
                 return 0;
@@ -451,7 +451,7 @@ namespace LANDARA
             if (TestLink())
                 return 0;
             else
-                return 1000;
+                return CONSTS.ERROR_TEST_LINK;
         }
         /// <summary>
         /// Запись EEPROM памяти
@@ -463,7 +463,7 @@ namespace LANDARA
             if (TestLink())
                 return 0;
             else
-                return 1000;
+                return CONSTS.ERROR_TEST_LINK;
         }
         /// <summary>
         /// Тестирует наличие программатора
@@ -503,13 +503,13 @@ namespace LANDARA
             uint ret= CloseDevice();
             // The handle is cleared even if CloseDevice reports an error, so the finalizer does
             // not close it again.
-            ftHandle = (IntPtr)0;
+            ftHandle = IntPtr.Zero;
         }
         ~DEVICES()
         {
             // The finalizer closes the device only while the handle is still set, so after Free it
             // does nothing.
-            if (ftHandle != (IntPtr)0)
+            if (ftHandle != IntPtr.Zero)
             {
                 Free();
             }

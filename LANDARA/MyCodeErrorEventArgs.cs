@@ -33,44 +33,44 @@ namespace LANDARA
                 // 0, give "UNKNOW CODE ERROR".
                 switch (value)
                 {
-                    case 1:
+                    case CONSTS.FTC_INVALID_HANDLE:
                         FTextError = "FTC_INVALID_HANDLE";
                         break;
-                    case 27:
+                    case CONSTS.FTC_DEVICE_IN_USE:
                         FTextError = "FTC_DEVICE_IN_USE";
                         break;
-                    case 2:
+                    case CONSTS.FTC_DEVICE_NOT_FOUND:
                         FTextError = "FTC_DEVICE_NOT_FOUND";
                         break;
-                    case 3:
+                    case CONSTS.FTC_DEVICE_NOT_OPENED:
                         FTextError = "FTC_DEVICE_NOT_OPENED";
                         break;
-                    case 4:
+                    case CONSTS.FTC_IO_ERROR:
                         FTextError = "FTC_IO_ERROR";
                         break;
-                    case 5:
+                    case CONSTS.FTC_INSUFFICIENT_RESOURCES:
                         FTextError = "FTC_INSUFFICIENT_RESOURCES";
                         break;
-                    case 100:
+                    case CONSTS.DEVICE_MISSING:
                         FTextError = "DEVICE_MISSING";
                         break;
-                    case 101:
+                    case CONSTS.ERROR_WRITE:
                         FTextError = "ERROR_WRITE";
                         break;
-                    case 102:
+                    case CONSTS.ERROR_READ_MEMORY:
                         FTextError = "ERROR_READ_MEMORY";
                         break;
-                    case 1000:
+                    case CONSTS.ERROR_TEST_LINK:
                         FTextError = "ERROR_DEVICE_NO_LINK";
                         break;
-                    case 103:
+                    case CONSTS.ERROR_PAGE_ACCESS:
                         FTextError = "ERROR_PAGE_ACCESS";
                         break;
-                    case 104:
+                    case CONSTS.ERROR_INIT_PROG:
                         // Unlike the other codes, this message is in Russian.
                         FTextError = "Ошибка инициализации программатора";
                         break;
-                    case 52:
+                    case CONSTS.FTC_COMMAND_SEQUENCE_BUFFER_FULL:
                         FTextError = "COMMAND_SEQUENCE_BUFFER_FULL";
                         break;
                     default:
