@@ -49,15 +49,15 @@ namespace LANDARA
         {
             set
             {
-                bool flag = false;
+                bool changed = false;
                 // The value must have at least 8 elements, otherwise indexing throws.
                 for (int i = 0; i < 8; i++)
                     if (Status[i] != value[i])
                     {
-                        flag = true;
+                        changed = true;
                         break;
                     }
-                if (flag == true) 
+                if (changed == true) 
                 {
                     if (OnSetFuseAndLock != null)
                     {

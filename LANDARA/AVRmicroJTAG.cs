@@ -53,7 +53,6 @@ namespace LANDARA
         [DllImport("ftcjtag.dll", CallingConvention = CallingConvention.Cdecl)]
         private static extern uint JTAG_GenerateClockPulses(IntPtr ftHandle, uint numClockPulses);
 
-        private const uint PAUSE_DR = 2;
         private uint FrequencyHz;
         ~AVRmicroJTAG()
         {
@@ -127,14 +126,14 @@ namespace LANDARA
             ftStatus = AVRmicro_SendData(Erase);
             byte[] CMD = { 0x80, 0x33 };
             ftStatus = JTAG_ExecuteCmdSequence(ftHandle, ReadCMDBuffer, out numBytesReturned);
-            bool b = true;
+            bool busy = true;
             uint i = 0;
             if (ftStatus != 0) { CheckError(this, ftStatus); return ftStatus; }
             System.Threading.Thread.Sleep(32);
-            while (b && i < 10)
+            while (busy && i < 10)
             {
                 if (!AVRmicro_Analiz(CMD)) i++;
-                else b = false;
+                else busy = false;
             }
             ftStatus = ProgEnd();
             return ftStatus;
@@ -211,17 +210,17 @@ namespace LANDARA
             ftStatus = JTAG_ExecuteCmdSequence(ftHandle, ReadCMDBuffer, out numBytesReturned);
 
             if (ftStatus != 0) { CheckError(this, ftStatus); return; }
-            bool b = true;
+            bool busy = true;
             int i = 0;
             // The fixed wait comes before polling. Up to 10 more polls follow, 1 ms apart, before
             // ERROR_WRITE is reported.
             System.Threading.Thread.Sleep(9);
-            while (b && i < 10)
+            while (busy && i < 10)
             {
                 if (!AVRmicro_Analiz(FuseTest)) { i++; System.Threading.Thread.Sleep(1); }
-                else b = false;
+                else busy = false;
             }
-            if (b) CheckError(this, CONSTS.ERROR_WRITE);
+            if (busy) CheckError(this, CONSTS.ERROR_WRITE);
             ftStatus = ProgEnd();
         }
 
@@ -375,7 +374,7 @@ namespace LANDARA
                 ftStatus = AVRmicro_SendCommand(CONSTS.AVR_PROG_PAGEREAD);
                 // The read is 8 bits longer than the page. The copy below skips the first returned
                 // byte and takes BlockSize * 2 data bytes from index 1.
-                ftStatus = JTAG_AddDeviceReadCmd(ftHandle, false, BlockSize * 16 + 8, PAUSE_DR);
+                ftStatus = JTAG_AddDeviceReadCmd(ftHandle, false, BlockSize * 16 + 8, CONSTS.RUN_TEST_IDLE_STATE);
                 if (ftStatus != 0) CheckError(this, ftStatus);
                 ftStatus = JTAG_ExecuteCmdSequence(ftHandle, ReadCMDBuffer, out numBytesReturned);
                 if (ftStatus != 0) CheckError(this, ftStatus); // error
@@ -477,15 +476,15 @@ namespace LANDARA
                 System.Threading.Thread.Sleep(4);
                 RunStepEEPROM(this, nByteRead);
                 byte[] CMD33 = new byte[] { 0x00, 0x33 };
-                bool b = true;
+                bool busy = true;
                 int i = 0;
-                while (b && i < 10)
+                while (busy && i < 10)
                 {
                     if (!AVRmicro_Analiz(CMD33))
                     { i++; System.Threading.Thread.Sleep(1); }
-                    else b = false;
+                    else busy = false;
                 }
-                if (b) CheckError(this, CONSTS.ERROR_WRITE);
+                if (busy) CheckError(this, CONSTS.ERROR_WRITE);
             }
             // A final progress call with the last index marks the write as finished.
             RunStepEEPROM(this, nByte-1);
@@ -519,7 +518,7 @@ namespace LANDARA
                 else
                     for (int j = 0; j < (BlockSize * 2); j++) WriteDataBuffer[j] = fFLASH[nByteRead * 2 + j];
                 System.Threading.Thread.Sleep(4);
-                ftStatus = JTAG_AddDeviceWriteCmd(ftHandle, false, BlockSize * 16, WriteDataBuffer, BlockSize * 2, PAUSE_DR);
+                ftStatus = JTAG_AddDeviceWriteCmd(ftHandle, false, BlockSize * 16, WriteDataBuffer, BlockSize * 2, CONSTS.RUN_TEST_IDLE_STATE);
                 if (ftStatus != 0) CheckError(this, ftStatus);
                 ftStatus = AVRmicro_SendCommand(CONSTS.AVR_PROG_COMMANDS);
                 // Back under PROG_COMMANDS, these pairs trigger the flash page write. Polling with
@@ -530,15 +529,15 @@ namespace LANDARA
                 if (ftStatus != 0) CheckError(this, ftStatus); // error
                 System.Threading.Thread.Sleep(9);
                 byte[] CMD37 = new byte[] { 0x00, 0x37 };
-                bool b = true;
+                bool busy = true;
                 int i = 0;
-                while (b && i < 10)
+                while (busy && i < 10)
                 {
                     if (!AVRmicro_Analiz(CMD37))
                     { i++; System.Threading.Thread.Sleep(1); }
-                    else b = false;
+                    else busy = false;
                 }
-                if (b)  CheckError(this, CONSTS.ERROR_WRITE);
+                if (busy)  CheckError(this, CONSTS.ERROR_WRITE);
                 RunStepFLASH(this, nByteRead * 2);
             }
             return ProgEnd();
@@ -563,16 +562,16 @@ namespace LANDARA
         {
             ftStatus = JTAG_ClearDeviceCmdSequence(ftHandle);
             WriteDataBuffer[0] = CONSTS.AVR_RESET;
-            ftStatus = JTAG_AddDeviceWriteReadCmd(ftHandle, true, 4, WriteDataBuffer, 1, PAUSE_DR);
+            ftStatus = JTAG_AddDeviceWriteReadCmd(ftHandle, true, 4, WriteDataBuffer, 1, CONSTS.RUN_TEST_IDLE_STATE);
             WriteDataBuffer[0] = 0x03;//IDLE
-            ftStatus = JTAG_AddDeviceWriteCmd(ftHandle, false, 2, WriteDataBuffer, 1, PAUSE_DR);
+            ftStatus = JTAG_AddDeviceWriteCmd(ftHandle, false, 2, WriteDataBuffer, 1, CONSTS.RUN_TEST_IDLE_STATE);
             WriteDataBuffer[0] = CONSTS.AVR_PROG_ENABLE;
-            ftStatus = JTAG_AddDeviceWriteCmd(ftHandle, true, 4, WriteDataBuffer, 1, PAUSE_DR);
+            ftStatus = JTAG_AddDeviceWriteCmd(ftHandle, true, 4, WriteDataBuffer, 1, CONSTS.RUN_TEST_IDLE_STATE);
             if (ftStatus != 0) { CheckError(this, ftStatus); return ftStatus; }
             // The 16-bit enable value goes out low byte first: 0x70, then 0xA3.
             WriteDataBuffer[1] = 0xA3; 
             WriteDataBuffer[0] = 0x70;
-            ftStatus = JTAG_AddDeviceWriteCmd(ftHandle, false, 16, WriteDataBuffer, 2, PAUSE_DR);
+            ftStatus = JTAG_AddDeviceWriteCmd(ftHandle, false, 16, WriteDataBuffer, 2, CONSTS.RUN_TEST_IDLE_STATE);
             ftStatus = JTAG_ExecuteCmdSequence(ftHandle, ReadCMDBuffer, out numBytesReturned);
             if (ftStatus != 0) { CheckError(this, ftStatus); return ftStatus; }
             // The first returned byte comes from the write-read of the 4-bit Reset instruction.
@@ -591,22 +590,22 @@ namespace LANDARA
         {
             ftStatus = JTAG_ClearDeviceCmdSequence(ftHandle);
             WriteDataBuffer[0] = CONSTS.AVR_PROG_COMMANDS;
-            ftStatus = JTAG_AddDeviceWriteCmd(ftHandle, true, 4, WriteDataBuffer, 1, PAUSE_DR);
+            ftStatus = JTAG_AddDeviceWriteCmd(ftHandle, true, 4, WriteDataBuffer, 1, CONSTS.RUN_TEST_IDLE_STATE);
             WriteDataBuffer[1] = 0x23; 
             WriteDataBuffer[0] = 0x00;
-            ftStatus = JTAG_AddDeviceWriteCmd(ftHandle, false, 15, WriteDataBuffer, 2, PAUSE_DR);
+            ftStatus = JTAG_AddDeviceWriteCmd(ftHandle, false, 15, WriteDataBuffer, 2, CONSTS.RUN_TEST_IDLE_STATE);
             WriteDataBuffer[1] = 0x33; 
             WriteDataBuffer[0] = 0x00;
-            ftStatus = JTAG_AddDeviceWriteCmd(ftHandle, false, 15, WriteDataBuffer, 2, PAUSE_DR);
+            ftStatus = JTAG_AddDeviceWriteCmd(ftHandle, false, 15, WriteDataBuffer, 2, CONSTS.RUN_TEST_IDLE_STATE);
             WriteDataBuffer[0] = CONSTS.AVR_PROG_ENABLE;
-            ftStatus = JTAG_AddDeviceWriteCmd(ftHandle, true, 4, WriteDataBuffer, 1, PAUSE_DR);
+            ftStatus = JTAG_AddDeviceWriteCmd(ftHandle, true, 4, WriteDataBuffer, 1, CONSTS.RUN_TEST_IDLE_STATE);
             WriteDataBuffer[1] = 0x00;
             WriteDataBuffer[0] = 0x00;
-            ftStatus = JTAG_AddDeviceWriteCmd(ftHandle, false, 16, WriteDataBuffer, 2, PAUSE_DR);
+            ftStatus = JTAG_AddDeviceWriteCmd(ftHandle, false, 16, WriteDataBuffer, 2, CONSTS.RUN_TEST_IDLE_STATE);
             WriteDataBuffer[0] = CONSTS.AVR_RESET;
-            ftStatus = JTAG_AddDeviceWriteCmd(ftHandle, true, 4, WriteDataBuffer, 1, PAUSE_DR);
+            ftStatus = JTAG_AddDeviceWriteCmd(ftHandle, true, 4, WriteDataBuffer, 1, CONSTS.RUN_TEST_IDLE_STATE);
             WriteDataBuffer[0] = 0x00;//IDLE
-            ftStatus = JTAG_AddDeviceWriteCmd(ftHandle, false, 2, WriteDataBuffer, 1, PAUSE_DR);
+            ftStatus = JTAG_AddDeviceWriteCmd(ftHandle, false, 2, WriteDataBuffer, 1, CONSTS.RUN_TEST_IDLE_STATE);
             if (ftStatus != 0) { CheckError(this, ftStatus); }
             ftStatus = JTAG_ExecuteCmdSequence(ftHandle, ReadCMDBuffer, out numBytesReturned);
             return ftStatus;
@@ -625,7 +624,7 @@ namespace LANDARA
             {
                 WriteDataBuffer[0] = command[i * 2];
                 WriteDataBuffer[1] = command[i * 2 + 1];
-                ftStatus = JTAG_AddDeviceWriteCmd(ftHandle, false, 15, WriteDataBuffer, 2, PAUSE_DR);
+                ftStatus = JTAG_AddDeviceWriteCmd(ftHandle, false, 15, WriteDataBuffer, 2, CONSTS.RUN_TEST_IDLE_STATE);
             }
             return ftStatus;
         }
@@ -643,7 +642,7 @@ namespace LANDARA
             {
                 WriteDataBuffer[0] = command[i * 2];
                 WriteDataBuffer[1] = command[i * 2 + 1];
-                ftStatus = JTAG_AddDeviceWriteReadCmd(ftHandle, false, 15, WriteDataBuffer, 2, PAUSE_DR);
+                ftStatus = JTAG_AddDeviceWriteReadCmd(ftHandle, false, 15, WriteDataBuffer, 2, CONSTS.RUN_TEST_IDLE_STATE);
             }
             return ftStatus;
         }
@@ -651,7 +650,7 @@ namespace LANDARA
         private uint AVRmicro_SendCommand(byte command)
         {
             WriteDataBuffer[0] = command;
-            uint ftStatus = JTAG_AddDeviceWriteCmd(ftHandle, true, 4, WriteDataBuffer, 1, PAUSE_DR);
+            uint ftStatus = JTAG_AddDeviceWriteCmd(ftHandle, true, 4, WriteDataBuffer, 1, CONSTS.RUN_TEST_IDLE_STATE);
             return ftStatus;
         }
 
@@ -665,7 +664,7 @@ namespace LANDARA
             if (ftHandle == IntPtr.Zero) return false;
             WriteDataBuffer[0] = command[0];
             WriteDataBuffer[1] = command[1];
-            uint ftStatus = JTAG_WriteRead(ftHandle, false, 15, WriteDataBuffer, 2, ReadDataBuffer, ref numBytesReturned, PAUSE_DR);
+            uint ftStatus = JTAG_WriteRead(ftHandle, false, 15, WriteDataBuffer, 2, ReadDataBuffer, ref numBytesReturned, CONSTS.RUN_TEST_IDLE_STATE);
             if ((ftStatus == 0) && ((ReadDataBuffer[1] & 0x02) == 0)) return true;
             return false;
         }
@@ -722,7 +721,7 @@ namespace LANDARA
             if (ftStatus != 0) return ftStatus;
             // This reads a 32-bit data register after IDCODE (AVR_IPCODE) is loaded. The result lands in
             // ReadDataBuffer, not ReadCMDBuffer, so ReadCMDBuffer is left untouched.
-            ftStatus = JTAG_AddDeviceReadCmd(ftHandle, false, 32, PAUSE_DR);
+            ftStatus = JTAG_AddDeviceReadCmd(ftHandle, false, 32, CONSTS.RUN_TEST_IDLE_STATE);
             ftStatus = JTAG_ExecuteCmdSequence(ftHandle, ReadDataBuffer, out numBytesReturned);
             // All four bytes at 0xFF means nothing answered on the chain, so this path reports
             // DEVICE_MISSING and leaves tSignature unchanged.

@@ -188,16 +188,16 @@ namespace LANDARA
                 for (int i = 0; i < sData.Tables[num_table].Rows.Count; i++)
                 {
                     // Проверка на чистую строку
-                    bool clear_data = false;
+                    bool has_data = false;
                     for (int j = 1; j < sData.Tables[num_table].Columns.Count; j++) if (sData.Tables[num_table].Rows[i].ItemArray[j].ToString().ToUpper() != "FF")
                         {
-                            clear_data = true;
+                            has_data = true;
                             break;
                         }
                     // Only rows that are not entirely FF are counted, matching the rows written
                     // below. Every row has the same width: column 0 is skipped as a label, and
                     // each data byte takes 2 chars.
-                    if (clear_data) clen += 13 + (sData.Tables[num_table].Columns.Count - 1) * 2;
+                    if (has_data) clen += 13 + (sData.Tables[num_table].Columns.Count - 1) * 2;
                 }
                 // This adds room for the end-of-file record (13 bytes) and for an extended address
                 // record (17 bytes) for each 64 KiB that the table reaches.
@@ -241,10 +241,10 @@ namespace LANDARA
                     }
 
                     // Проверка на чистую строку
-                    bool clear_data = false;
+                    bool has_data = false;
                     for (int j = 1; j < sData.Tables[num_table].Columns.Count; j++) if (sData.Tables[num_table].Rows[i].ItemArray[j].ToString().ToUpper() != "FF")
                         {
-                            clear_data = true;
+                            has_data = true;
                             break;
                         }
 
@@ -269,7 +269,7 @@ namespace LANDARA
                     }
 
                     // Вставка строки
-                    if (clear_data)
+                    if (has_data)
                     {
                         for (int j = 1; j < sData.Tables[num_table].Columns.Count; j++)
                             data_k[4 + j - 1] = Convert.ToByte(sData.Tables[num_table].Rows[i].ItemArray[j].ToString().ToUpper(), 16);
