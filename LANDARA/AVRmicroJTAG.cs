@@ -54,9 +54,6 @@ namespace LANDARA
         private static extern uint JTAG_GenerateClockPulses(IntPtr ftHandle, uint numClockPulses);
 
         private uint FrequencyHz;
-        ~AVRmicroJTAG()
-        {
-        }
         protected virtual uint GetClock(uint divisor, ref uint FrequencyHz)
         {
             return JTAG_GetClock(divisor, ref FrequencyHz);
@@ -344,14 +341,12 @@ namespace LANDARA
             if ((ftStatus = base.ReadSignature(ftHandle)) != 0) return ftStatus;
             if (ftHandle == IntPtr.Zero) return ftStatus;  // error
             ftStatus = AVR_ReadSignature_JTAG(ftHandle);
-            if (ftStatus!=0) return ftStatus;
             return ftStatus;
         }
 
         protected override uint ReadFLASHDevice(ref byte[] fFLASH, uint size_page)
         {
             if ((ftStatus = base.ReadFLASHDevice(ref fFLASH, size_page)) != 0) return ftStatus;// error
-            byte[] CMD = new byte[24];
             uint nByte = (uint)fFLASH.Length;
             // size_page is in bytes, and flash is addressed in 16-bit words. So BlockSize and
             // nByteRead count words, and buffer indices are nByteRead * 2.
@@ -362,7 +357,7 @@ namespace LANDARA
             ftStatus = AVRmicro_SendCommand(CONSTS.AVR_PROG_COMMANDS);
             ftStatus = AVRmicro_SendData(DataSend);
             if (ftStatus != 0) { CheckError(this, ftStatus); return ftStatus; }// error
-            for (uint nByteRead = 0; nByteRead < (nByte/2); nByteRead = (uint)(nByteRead + BlockSize))
+            for (uint nByteRead = 0; nByteRead < (nByte/2); nByteRead = nByteRead + BlockSize)
             {
                 DataSend = new byte[] { (byte)(nByteRead >> 16), 0x0B };
                 // The high address byte is sent only for the first page and for pages past word
@@ -394,7 +389,6 @@ namespace LANDARA
         protected override uint ReadEEPROMDevice(ref byte[] fEEPROM)
         {
             if ((ftStatus = base.ReadEEPROMDevice(ref fEEPROM)) != 0) return ftStatus;
-            byte[] CMD = new byte[12];
             uint nByte = (uint)fEEPROM.Length;
             uint BlockSize = 256;
             int iByte = 0;
@@ -439,7 +433,6 @@ namespace LANDARA
         protected override uint WriteEEPROMDevice(uint size_page, byte[] fEEPROM)
         {
             if ((ftStatus = base.WriteEEPROMDevice(size_page, fEEPROM)) != 0) return ftStatus;// error
-            byte[] CMD = new byte[12];
             uint nByte = (uint)(fEEPROM.Length);
             uint BlockSize = size_page;
             ftStatus = ProgBegin();
@@ -494,7 +487,6 @@ namespace LANDARA
         protected override uint WriteFLASHDevice(uint size_page, byte[] fFLASH)
         {
             if ((ftStatus = base.WriteFLASHDevice(size_page, fFLASH)) != 0) return ftStatus;
-            byte[] CMD = new byte[12];
             uint nByte = (uint)fFLASH.Length;
             uint BlockSize = size_page/2;
             ftStatus = ProgBegin();
@@ -692,8 +684,6 @@ namespace LANDARA
 
         protected virtual Boolean AVR_ReadCalibrationByte(byte adres, ref int byt)
         {
-            byte[] value = new byte[12];
-
             byte[] bSetCALS = { 0x08, 0x23 };
             byte[] bReadCAL = { 0x00, 0x03, 0x00, 0x36, 0x00, 0x37 };
             bReadCAL[0] = adres;
@@ -706,7 +696,7 @@ namespace LANDARA
             ftStatus = JTAG_ExecuteCmdSequence(ftHandle, ReadCMDBuffer, out numBytesReturned);
             // The calibration value is the low byte of the third returned pair, at index 4,
             // because the read queues three write-reads.
-            byt = (int)ReadCMDBuffer[4];
+            byt = ReadCMDBuffer[4];
             ftStatus = ProgEnd();
             if (ftStatus != 0) return false;
             return true;

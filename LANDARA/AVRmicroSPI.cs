@@ -228,13 +228,6 @@ namespace LANDARA
         }
 
         #endregion
-        #region 소멸자
-
-        ~AVRmicroSPI()
-        {
-        }
-
-        #endregion
         #region AVR microchip 필드
 
         private uint numBytesReturned = 0;
@@ -265,7 +258,7 @@ namespace LANDARA
         {
             IntPtr temp_handle = IntPtr.Zero;
             // OpenPort returns the location id of the port; zero means it could not be opened.
-            uint id = (uint)(int)(IntPtr)port.OpenPort(1);
+            uint id = (uint)port.OpenPort(1);
             if (id == 0)
                 return IntPtr.Zero;
 
@@ -323,10 +316,10 @@ namespace LANDARA
             for (int i = 0; i < 10; i++)
             {
                 this.WriteControlBuffer[0] = 0xAC;
-                this.WriteControlBuffer[1] = (byte)0x53;
+                this.WriteControlBuffer[1] = 0x53;
                 // Sends the 4-byte programming-enable command, then reads back with three control
                 // bytes. The second byte echoing 0x53 means the chip is in sync.
-                this.ftStatus = SPI_Write(this.ftHandle, ref StartCondition, true, false, (uint)32, this.WriteControlBuffer, 4, false, 8, this.WriteDataBuffer, 1, ref WaitDataWriting, ref HighInputOutputPinsData);
+                this.ftStatus = SPI_Write(this.ftHandle, ref StartCondition, true, false, 32, this.WriteControlBuffer, 4, false, 8, this.WriteDataBuffer, 1, ref WaitDataWriting, ref HighInputOutputPinsData);
                 this.ftStatus = SPI_Read(this.ftHandle, ref StartCondition, true, false, 24, this.WriteControlBuffer, 3, true, false, 8, this.ReadDataBuffer, out this.numBytesReturned, ref HighInputOutputPinsData);
                 this.ftStatus = SPI_AddDeviceReadCmd(this.ftHandle, ref StartCondition, true, false, 24, this.WriteControlBuffer, 3, true, false, 8, ref HighInputOutputPinsData);
                 this.ftStatus = SPI_GetGPIOs(this.ftHandle, out InputOutputPinsData1); //clear gpios status
@@ -372,7 +365,7 @@ namespace LANDARA
             this.WriteControlBuffer[1] = 0x80;
             this.WriteControlBuffer[2] = 0x00;
             this.WriteControlBuffer[3] = 0x00;
-            this.ftStatus = SPI_Write(this.ftHandle, ref StartCondition, true, false, (uint)32, this.WriteControlBuffer, 4, false, 8, this.WriteDataBuffer, 1, ref WaitDataWriting, ref HighInputOutputPinsData);
+            this.ftStatus = SPI_Write(this.ftHandle, ref StartCondition, true, false, 32, this.WriteControlBuffer, 4, false, 8, this.WriteDataBuffer, 1, ref WaitDataWriting, ref HighInputOutputPinsData);
 
             if (this.ftStatus != 0)
             {
@@ -393,7 +386,7 @@ namespace LANDARA
             if (ProgBegin() != 0)
                 return ftStatus;
 
-            System.Threading.Thread.Sleep((int)Timeout);
+            System.Threading.Thread.Sleep(Timeout);
 
             return ProgEnd();
         }
@@ -407,7 +400,7 @@ namespace LANDARA
             uint size = (uint)fEEPROM.Length;
 
             this.ftStatus = SPI_ClearDeviceCmdSequence(this.ftHandle);
-            uint page_size = (uint)0x100;
+            uint page_size = 0x100;
             int loadedPage = 0;
 
             this.WriteControlBuffer[0] = 0xA0;
@@ -464,10 +457,7 @@ namespace LANDARA
             if (ftHandle == IntPtr.Zero)
                 return this.ftStatus;
 
-            if ((ftStatus = AVRmicro_ReadSignature_SPI(ftHandle)) != 0)
-                return ftStatus;
-
-            return ftStatus;
+            return ftStatus = AVRmicro_ReadSignature_SPI(ftHandle);
         }
 
         protected override UInt32 ReadFLASHDevice(ref byte[] fFLASH, UInt32 size_page)
@@ -582,7 +572,7 @@ namespace LANDARA
 
                     this.ftStatus = SPI_AddDeviceWriteCmd(this.ftHandle, ref StartCondition, true, false, 24, this.WriteControlBuffer, 3, true, 8, this.WriteDataBuffer, 1, ref WaitDataWriting, ref HighInputOutputPinsData);
 
-                    if (cntPageByte + 1 < (UInt32)size_page)
+                    if (cntPageByte + 1 < size_page)
                     {
                         cntPageByte++;
                     }
@@ -774,7 +764,7 @@ namespace LANDARA
                     this.ftStatus = SPI_AddDeviceWriteCmd(this.ftHandle, ref StartCondition, true, false, 24, this.WriteControlBuffer, 3, true, 8, this.WriteDataBuffer, 1, ref WaitDataWriting, ref HighInputOutputPinsData);
                 }
 
-                if (cntPageByte + 1 < (UInt32)size_page)
+                if (cntPageByte + 1 < size_page)
                 {
                     cntPageByte++;
                 }
@@ -867,7 +857,7 @@ namespace LANDARA
             StartCondition.ChipSelectPin = 0;
 
             this.WriteControlBuffer[0] = 0xAC;
-            this.WriteControlBuffer[1] = (byte)0x53;
+            this.WriteControlBuffer[1] = 0x53;
             this.WriteControlBuffer[2] = 0x00;
             this.WriteControlBuffer[3] = 0x00;
             // Clocks out only the first two enable bytes and reads 16 bits back; ReadDataBuffer[0]
@@ -978,7 +968,7 @@ namespace LANDARA
                 return false;
             this.WriteControlBuffer[0] = 0x38;
             this.WriteControlBuffer[1] = 0x00;
-            this.WriteControlBuffer[2] = Convert.ToByte(adres);
+            this.WriteControlBuffer[2] = adres;
             // Only the low two bits of adres are used, so addresses 0 to 3 are reachable.
             this.WriteControlBuffer[2] &= 0x03;
             this.ftStatus = SPI_Read(this.ftHandle, ref StartCondition, true, false, 24, this.WriteControlBuffer, 3, true, false, 8, this.ReadDataBuffer, out this.numBytesReturned, ref HighInputOutputPinsData);
@@ -1021,14 +1011,14 @@ namespace LANDARA
                     this.WriteControlBuffer[0] = 0xAC;
                     this.WriteControlBuffer[1] = 0xA0;
                     this.WriteControlBuffer[2] = 0x00;
-                    this.WriteDataBuffer[0] = (byte)(val);
+                    this.WriteDataBuffer[0] = val;
                     break;
 
                 case 1:
                     this.WriteControlBuffer[0] = 0xAC;
                     this.WriteControlBuffer[1] = 0xA8;
                     this.WriteControlBuffer[2] = 0x00;
-                    this.WriteDataBuffer[0] = (byte)(val);
+                    this.WriteDataBuffer[0] = val;
                     break;
 
 
@@ -1036,7 +1026,7 @@ namespace LANDARA
                     this.WriteControlBuffer[0] = 0xAC;
                     this.WriteControlBuffer[1] = 0xA4;
                     this.WriteControlBuffer[2] = 0x00;
-                    this.WriteDataBuffer[0] = (byte)(val);
+                    this.WriteDataBuffer[0] = val;
                     break;
                 default:
                     return;
@@ -1061,22 +1051,22 @@ namespace LANDARA
             switch (e.Fnum)
             {
                 case 3:
-                    this.WriteControlBuffer[0] = (byte)0x58;
+                    this.WriteControlBuffer[0] = 0x58;
                     this.WriteControlBuffer[1] = 0x00;
                     this.WriteControlBuffer[2] = 0x00;
                     break;
                 case 2:
-                    this.WriteControlBuffer[0] = (byte)0x50;
+                    this.WriteControlBuffer[0] = 0x50;
                     this.WriteControlBuffer[1] = 0x00;
                     this.WriteControlBuffer[2] = 0x00;
                     break;
                 case 1:
-                    this.WriteControlBuffer[0] = (byte)0x58;
+                    this.WriteControlBuffer[0] = 0x58;
                     this.WriteControlBuffer[1] = 0x08;
                     this.WriteControlBuffer[2] = 0x00;
                     break;
                 case 0:
-                    this.WriteControlBuffer[0] = (byte)0x50;
+                    this.WriteControlBuffer[0] = 0x50;
                     this.WriteControlBuffer[1] = 0x08;
                     this.WriteControlBuffer[2] = 0x00;
                     break;

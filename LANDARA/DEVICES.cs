@@ -500,7 +500,7 @@ namespace LANDARA
         }
         public void Free()
         {
-            uint ret= CloseDevice();
+            CloseDevice();
             // The handle is cleared even if CloseDevice reports an error, so the finalizer does
             // not close it again.
             ftHandle = IntPtr.Zero;

@@ -115,7 +115,6 @@ namespace LANDARA
 
             // Выделение данных из строки
             masdata = new byte[255]; masdata[0] = (byte)lenstr;
-            strok = "";
             strok = "" + Convert.ToChar(buffer[index + 3]) + Convert.ToChar(buffer[index + 4]); masdata[1] = (byte)Convert.ToInt32(strok, 16);
             strok = "" + Convert.ToChar(buffer[index + 5]) + Convert.ToChar(buffer[index + 6]); masdata[2] = (byte)Convert.ToInt32(strok, 16);
             strok = "" + Convert.ToChar(buffer[index + 7]) + Convert.ToChar(buffer[index + 8]); masdata[3] = (byte)Convert.ToInt32(strok, 16);
@@ -237,7 +236,7 @@ namespace LANDARA
                         data_help[5] = (byte)((polex / 16));
                         polex += 0x10000;
                         resetadr = true;
-                        data_help[6] = (byte)crc(data_help, 6);
+                        data_help[6] = crc(data_help, 6);
                     }
 
                     // Проверка на чистую строку
@@ -273,7 +272,7 @@ namespace LANDARA
                     {
                         for (int j = 1; j < sData.Tables[num_table].Columns.Count; j++)
                             data_k[4 + j - 1] = Convert.ToByte(sData.Tables[num_table].Rows[i].ItemArray[j].ToString().ToUpper(), 16);
-                        data_k[sData.Tables[num_table].Columns.Count + 3] = (byte)crc(data_k, sData.Tables[num_table].Columns.Count + 3);
+                        data_k[sData.Tables[num_table].Columns.Count + 3] = crc(data_k, sData.Tables[num_table].Columns.Count + 3);
 
                         data_file[ip] = 0x3a;
 

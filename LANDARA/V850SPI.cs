@@ -26,10 +26,6 @@ namespace LANDARA
         [DllImport("ftcspi.dll", CallingConvention = CallingConvention.Cdecl)]
         private static extern uint SPI_SetGPIOs(IntPtr ftHandle, ref FTC_CHIP_SELECT_PINS pChipSelectsDisableStates, ref FTC_HIGHER_OUTPUT_PINS pInputOutputPinsData);
 
-        ~V850SPI()
-        {
-        }
-
         public V850SPI(PORTS port, uint Divisor, bool Powered)
             : base(port, Divisor, Powered)
         {
@@ -44,7 +40,6 @@ namespace LANDARA
         /// </summary>
         protected override bool TestLink()
         {
-            uint divisor = clockDivisor;
             ResetCommand();
             if (V850Command(5) == CONSTS.NEC_ACK)
                 return true;
@@ -120,8 +115,7 @@ namespace LANDARA
         protected override uint ReadSignature(IntPtr ftHandle)
         {
             if (ftHandle == IntPtr.Zero) return ftStatus;
-            if ((ftStatus = V850_ReadSignature_SPI(ftHandle)) != FT_OK) return ftStatus;
-            return ftStatus;
+            return ftStatus = V850_ReadSignature_SPI(ftHandle);
         }
 
         protected override uint ReadFLASHDevice(ref byte[] fFLASH, uint size_page)
@@ -172,8 +166,8 @@ namespace LANDARA
         protected override uint ProgEnd()
         {
             WriteControlBuffer[0] = 0xF0;
-            WriteControlBuffer[1] = (byte)0x00;
-            WriteControlBuffer[2] = (byte)0x00;
+            WriteControlBuffer[1] = 0x00;
+            WriteControlBuffer[2] = 0x00;
 
             StartCondition.bChipSelectPinState = true;
             StartCondition.ChipSelectPin = 1;
@@ -244,7 +238,7 @@ namespace LANDARA
             WriteControlBuffer[1] = 0x01;		// Length
             WriteControlBuffer[2] = 0x70;		// Status
             // Covers the length and command bytes: 0x01 + 0x70 = 0x71, so the checksum is 0x8F.
-            WriteControlBuffer[3] = (byte)CheckSum(2, WriteControlBuffer, 1);
+            WriteControlBuffer[3] = CheckSum(2, WriteControlBuffer, 1);
             WriteControlBuffer[4] = 0x03;		// ETX
 
             return 0;
@@ -256,7 +250,7 @@ namespace LANDARA
             WriteControlBuffer[1] = 0x01;		// Length
             WriteControlBuffer[2] = 0x00;		// Reset
             // 0x01 + 0x00 = 0x01, so the checksum is 0xFF.
-            WriteControlBuffer[3] = (byte)CheckSum(2, WriteControlBuffer, 1);
+            WriteControlBuffer[3] = CheckSum(2, WriteControlBuffer, 1);
             WriteControlBuffer[4] = 0x03;		// ETX
             return 0;
         }
