@@ -63,8 +63,8 @@ namespace LANDARA
                 //Если память не считана то считать
                 if (!ReadEEPROM)
                 {
-                    // When the signature reports no EEPROM, this raises error 102 and the getter
-                    // returns null.
+                    // When the signature reports no EEPROM, this raises ERROR_READ_MEMORY and the
+                    // getter returns null.
                     localRefreshREADEEPROM();
                     //возвращаем память
                     return fEEPROM;
