@@ -567,8 +567,8 @@ namespace LANDARA
             ftStatus = JTAG_ExecuteCmdSequence(ftHandle, ReadCMDBuffer, out numBytesReturned);
             if (ftStatus != 0) { CheckError(this, ftStatus); return ftStatus; }
             // The first returned byte comes from the write-read of the 4-bit Reset instruction.
-            // Anything other than 0x01 is treated as no link and reported as DEVICE_MISSING before any
-            // programming step runs.
+            // Anything other than 0x01 is treated as no link and reported as DEVICE_MISSING before
+            // any programming step runs.
             if ((ReadCMDBuffer[0] != 0x01))  { CheckError(this, CONSTS.DEVICE_MISSING); return CONSTS.DEVICE_MISSING;}
             return ftStatus;
         }
@@ -709,8 +709,8 @@ namespace LANDARA
             ftStatus = JTAG_ClearDeviceCmdSequence(ftHandle);
             ftStatus = AVRmicro_SendCommand(CONSTS.AVR_IPCODE);
             if (ftStatus != 0) return ftStatus;
-            // This reads a 32-bit data register after IDCODE (AVR_IPCODE) is loaded. The result lands in
-            // ReadDataBuffer, not ReadCMDBuffer, so ReadCMDBuffer is left untouched.
+            // This reads a 32-bit data register after IDCODE (AVR_IPCODE) is loaded. The result
+            // lands in ReadDataBuffer, not ReadCMDBuffer, so ReadCMDBuffer is left untouched.
             ftStatus = JTAG_AddDeviceReadCmd(ftHandle, false, 32, CONSTS.RUN_TEST_IDLE_STATE);
             ftStatus = JTAG_ExecuteCmdSequence(ftHandle, ReadDataBuffer, out numBytesReturned);
             // All four bytes at 0xFF means nothing answered on the chain, so this path reports

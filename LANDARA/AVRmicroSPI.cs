@@ -347,8 +347,8 @@ namespace LANDARA
                 this.clockDivisor += 0x01;
                 System.Threading.Thread.Sleep(10);
             }
-            // DEVICE_MISSING marks a failed link test. Callers such as Erase and Reset still return 0 in that
-            // case, so check ftStatus as well.
+            // DEVICE_MISSING marks a failed link test. Callers such as Erase and Reset still return
+            // 0 in that case, so check ftStatus as well.
             this.ftStatus = CONSTS.DEVICE_MISSING;
             this.clockDivisor = IniDivisor;
             return false;
@@ -818,7 +818,8 @@ namespace LANDARA
                     bool flag_writeError = true;
                     UInt32 cntWriteVerify = 0;
                     // Read-back checks only the first byte of the page, up to 10 tries; a mismatch
-                    // after that is reported as ERROR_WRITE but the write goes on with the next page.
+                    // after that is reported as ERROR_WRITE but the write goes on with the next
+                    // page.
                     for (; flag_writeError && cntWriteVerify < 10; )
                     {
                         // Stops on a non-zero ftStatus, which TestWriteByteFlash sets from its
@@ -861,8 +862,8 @@ namespace LANDARA
             this.WriteControlBuffer[2] = 0x00;
             this.WriteControlBuffer[3] = 0x00;
             // Clocks out only the first two enable bytes and reads 16 bits back; ReadDataBuffer[0]
-            // must hold the 0x53 echo. DEVICE_MISSING is returned, and kept in ftStatus for the callers that
-            // return it, when it does not.
+            // must hold the 0x53 echo. DEVICE_MISSING is returned, and kept in ftStatus for the
+            // callers that return it, when it does not.
             this.ftStatus = SPI_Read(this.ftHandle, ref StartCondition, true, false, 16, this.WriteControlBuffer, 2, true, false, 16, this.ReadDataBuffer, out this.numBytesReturned, ref HighInputOutputPinsData);
             if (this.ftStatus != 0)
             {

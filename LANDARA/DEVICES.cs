@@ -356,7 +356,8 @@ namespace LANDARA
         /// <returns></returns>
         protected virtual uint ReadEEPROMDevice(ref byte[] fEEPROM)
         {
-            // ERROR_TEST_LINK is the code returned when the programmer does not answer; 0 is success.
+            // ERROR_TEST_LINK is the code returned when the programmer does not answer; 0 is
+            // success.
             if (TestLink())
                 return 0;
             else
@@ -386,8 +387,8 @@ namespace LANDARA
         /// <returns></returns>
         protected virtual uint ReadSignature(IntPtr ftHandle)
         {
-            // A zero handle means the device is not open; FTC_INVALID_HANDLE is raised to subscribers
-            // and returned.
+            // A zero handle means the device is not open; FTC_INVALID_HANDLE is raised to
+            // subscribers and returned.
             if (ftHandle == IntPtr.Zero)
             {
                 CheckError(this, CONSTS.FTC_INVALID_HANDLE);
